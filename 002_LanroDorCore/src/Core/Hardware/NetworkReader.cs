@@ -97,9 +97,9 @@ public static class NetworkReader
         }
         var advanced = new List<DataField>
         {
-            DataField.Of("Identificador", nic.Id, "NetworkInterface", privateData: true, sensitive: true),
+            DataField.Of("Identificador", nic.Id, "NetworkInterface", sensitive: true),
             DataField.Of("Tipo de interfaz", nic.NetworkInterfaceType.ToString(), "NetworkInterface"),
-            DataField.Of("Direccion MAC", nic.GetPhysicalAddress().ToString(), "NetworkInterface", privateData: true, sensitive: true),
+            DataField.Of("Direccion MAC", nic.GetPhysicalAddress().ToString(), "NetworkInterface", sensitive: true),
             DataField.Of("Estado operativo", nic.OperationalStatus.ToString(), "NetworkInterface"),
             DataField.Of("Soporta multicast", Fmt.Bool(nic.SupportsMulticast, "Si", "No"), "NetworkInterface"),
             DataField.Of("Soporta IPv6", Fmt.Bool(nic.Supports(NetworkInterfaceComponent.IPv6), "Si", "No"), "NetworkInterface"),

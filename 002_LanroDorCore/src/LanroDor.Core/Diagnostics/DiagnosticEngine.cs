@@ -99,7 +99,7 @@ public sealed class DiagnosticEngine
         }
         else
         {
-            level = StatusLevel.Good;
+            level = StatusLevel.Ok;
             title = "Sistema funcionando correctamente";
             explanation = "No se encontraron condiciones que requieran atencion.";
         }
@@ -445,7 +445,7 @@ public sealed class DiagnosticEngine
             Evidence = new[]
             {
                 $"Controlador instalado: {gpu.DriverVersionDisplay}",
-                $"Fecha: {Fmt.Date(gpu.DriverDate, withTime: false)}"
+                $"Fecha: {Fmt.Date(gpu.DriverDate, includeTime: false)}"
             },
             RelatedPage = "GPU"
         };
@@ -593,7 +593,7 @@ public sealed class DiagnosticEngine
             var age = DateTime.Now - biosDate;
             if (age.TotalDays > 365 * 4)
             {
-                notes.Add($"la BIOS tiene mas de cuatro anos (version {Fmt.Text(bios.BiosVersion)} de {Fmt.Date(biosDate, withTime: false)})");
+                notes.Add($"la BIOS tiene mas de cuatro anos (version {Fmt.Text(bios.BiosVersion)} de {Fmt.Date(biosDate, includeTime: false)})");
             }
         }
 

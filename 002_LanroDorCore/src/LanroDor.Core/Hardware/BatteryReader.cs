@@ -134,7 +134,7 @@ public static class BatteryReader
         var advanced = new List<DataField>
         {
             DataField.Of("Identificador", Cim.String(staticData, "InstanceName") ?? Cim.String(battery, "DeviceID"),
-                @"root\wmi BatteryStaticData", wide: true, secret: true),
+                @"root\wmi BatteryStaticData", sensitive: true),
             DataField.Of("Nombre del dispositivo", Cim.String(staticData, "DeviceName") ?? Cim.String(battery, "Name"),
                 @"root\wmi BatteryStaticData"),
             DataField.Of("Capacidad de diseno", Fmt.MilliWattHours(design), @"root\wmi BatteryStaticData.DesignedCapacity"),
@@ -152,14 +152,14 @@ public static class BatteryReader
                 @"root\wmi BatteryCycleCount"),
             DataField.Of("Tiempo restante (firmware)", runtimeMinutes is { } rm ? $"{rm} minutos" : null,
                 @"root\wmi BatteryRuntime"),
-            DataField.Of("Numero de serie", serial, @"root\wmi BatteryStaticData.SerialNumber", wide: true, secret: true),
+            DataField.Of("Numero de serie", serial, @"root\wmi BatteryStaticData.SerialNumber", sensitive: true),
             DataField.Of("Fabricante", manufacturer, @"root\wmi BatteryStaticData.ManufactureName"),
             DataField.Of("Fecha de fabricacion", Fmt.Date(manufactured),
                 @"root\wmi BatteryStaticData.ManufactureDate"),
             DataField.Of("Estado ACPI", Cim.String(battery, "Status"), "Win32_Battery"),
             DataField.Of("Codigo de quimica",
                 Cim.Long(staticData, "Chemistry") is { } chem ? $"0x{chem:X8}" : null,
-                @"root\wmi BatteryStaticData.Chemistry", secret: true),
+                @"root\wmi BatteryStaticData.Chemistry", sensitive: true),
         };
 
         return new BatteryInfo

@@ -128,7 +128,7 @@ public static class DisplayReader
             DataField.Of("Nombre del adaptador", adapter.DeviceName, "EnumDisplayDevices"),
             DataField.Of("Tarjeta de video", adapter.DeviceString, "EnumDisplayDevices"),
             DataField.Of("Identificador del monitor", monitor.DeviceID, "EnumDisplayDevices", sensitive: true),
-            DataField.Of("Clave del monitor en el registro", monitor.DeviceKey, "EnumDisplayDevices", sensitive: true, unknownWhenMissing: true),
+            DataField.Of("Clave del monitor en el registro", monitor.DeviceKey, "EnumDisplayDevices", sensitive: true),
             DataField.Of("Version de EDID", parsed?.EdidVersion, "EDID"),
             DataField.Of("Bloques de extension EDID", parsed?.ExtensionCount.ToString(), "EDID"),
             DataField.Of("CTA-861", parsed == null ? null : Fmt.Bool(parsed.HasCta861), "EDID"),
@@ -142,7 +142,7 @@ public static class DisplayReader
                 ? $"{parsed.MinHorizontalKhz}-{parsed.MaxHorizontalKhz} kHz" : null, "EDID"),
             DataField.Of("Modos soportados (recuento)", modes.Count.ToString(), "EnumDisplaySettingsEx"),
             DataField.Of("Codigo de producto", productCode, "EDID"),
-            DataField.Of("Numero de serie del monitor", serial, "EDID", sensitive: true, unknownWhenMissing: true),
+            DataField.Of("Numero de serie del monitor", serial, "EDID", sensitive: true),
             DataField.Of("Ano de fabricacion", year?.ToString(), "EDID"),
             DataField.Of("Semana de fabricacion", week?.ToString(), "EDID"),
             DataField.Of("Orientacion", OrientationText(hasCurrent ? current.dmDisplayOrientation : 0), "DEVMODE"),
@@ -188,8 +188,7 @@ public static class DisplayReader
             Notes = notes,
         };
 
-        display.Health = Analyze(currentWidth, currentHeight, nativeWidth, nativeHeight, currentHz, maxRefresh, maxForNative, parsed != null);
-        return display;
+        return display with { Health = Analyze(currentWidth, currentHeight, nativeWidth, nativeHeight, currentHz, maxRefresh, maxForNative, parsed != null) };
     }
 
     // Registry

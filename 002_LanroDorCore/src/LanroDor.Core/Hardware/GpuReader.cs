@@ -94,7 +94,7 @@ public static class GpuReader
 
             var advanced = new List<DataField>
             {
-                DataField.Of("Identificador PNP", pnp, "Win32_VideoController", sensitive: true, essential: true),
+                DataField.Of("Identificador PNP", pnp, "Win32_VideoController", sensitive: true),
                 DataField.Of("ID de fabricante", vendorIdHex is null ? null : "0x" + vendorIdHex, "Win32_VideoController"),
                 DataField.Of("ID de dispositivo", deviceIdHex is null ? null : "0x" + deviceIdHex, "Win32_VideoController"),
                 DataField.Of("ID de subsistema", subsystemIdHex is null ? null : "0x" + subsystemIdHex, "Win32_VideoController"),

@@ -38,8 +38,8 @@ public static class OperatingSystemReader
             DataField.Of("Idioma del sistema",  Cim.String(os, "Locale")),
             DataField.Of("Zona horaria",        TimeZoneInfo.Local.DisplayName),
             DataField.Of("Fecha de instalacion", Fmt.Date(installDate)),
-            DataField.Of("Nombre del equipo",   Environment.MachineName,              isPersonalData: true),
-            DataField.Of("Usuario",             Environment.UserName,                 isPersonalData: true),
+            DataField.Of("Nombre del equipo",   Environment.MachineName,              sensitive: true),
+            DataField.Of("Usuario",             Environment.UserName,                 sensitive: true),
             DataField.Of("Memoria fisica visible", Fmt.Bytes(Cim.Long(os, "TotalVisibleMemorySize") * 1024, decimals: 2)),
             DataField.Of("Memoria virtual total", Fmt.Bytes(Cim.Long(os, "TotalVirtualMemorySize") * 1024, decimals: 2)),
         };

@@ -111,7 +111,7 @@ public static class UsbReader
 
             var advanced = new List<DataField>
             {
-                DataField.Of("Identificador PNP", pnpId, "Win32_PnPEntity", isMonospaceValue: true, isInformational: true),
+                DataField.Of("Identificador PNP", pnpId, "Win32_PnPEntity"),
                 DataField.Of("ID de fabricante (VID)", ids.VendorId, "Identificador PNP"),
                 DataField.Of("ID de producto (PID)", ids.ProductId, "Identificador PNP"),
                 DataField.Of("Revision", ids.Revision, "Identificador PNP"),

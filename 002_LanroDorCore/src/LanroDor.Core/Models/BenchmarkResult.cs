@@ -27,7 +27,7 @@ public sealed record BenchmarkResult
     public BenchmarkReference? Reference { get; init; }
 
     /// <summary>Veredicto guiado relativo a la referencia declarada y al hardware presente.</summary>
-    public BenchmarkRating Rating { get; init; } = BenchmarkRating.NotApplicable;
+    public BenchmarkRating Rating { get; init; } = BenchmarkRating.Desconocido;
 
     /// <summary>Motivo del veredicto o razón por la que no puede calcularse todavía.</summary>
     public string? RatingExplanation { get; init; }

@@ -13,11 +13,11 @@ public sealed record CpuCoreClock
     /// Actual/current per-core frequency in MHz. Available only when a runtime
     /// telemetry source directly observed it.
     /// </summary>
-    public Measurement<double> Current { get; init; } = Measurement<double>.Unavailable("CPU core frequency could not be determined.");
+    public Measurement Current { get; init; } = Measurement.Unavailable("CPU core frequency could not be determined.");
 
     /// <summary>
     /// Hardware-derived effective MHz, including CPPC/autonomous clock signals
     /// where the platform exposes them.
     /// </summary>
-    public Measurement<double> Effective { get; init; } = Measurement<double>.Unavailable("CPU core effective frequency could not be determined.");
+    public Measurement Effective { get; init; } = Measurement.Unavailable("CPU core effective frequency could not be determined.");
 }

@@ -25,5 +25,6 @@ public sealed record SensorSample
     public bool Available { get; init; }
     public string? Note { get; init; }
     public string? Source { get; init; }
+    public IReadOnlyDictionary<string, string?>? Metadata { get; init; }
     public DateTime Timestamp { get; init; } = DateTime.Now;
 }

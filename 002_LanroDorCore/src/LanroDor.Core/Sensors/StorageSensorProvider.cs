@@ -41,20 +41,20 @@ internal sealed class StorageSensorProvider : ISensorProvider
     {
         foreach (var index in _nvmeIndices)
         {
-            var log = NvmeNative.ReadSmartLog(index);
+            var log = NvmeNative.TrySmartLog(index);
             if (log is null)
             {
                 continue;
             }
 
             var prefijo = $"disco{index}";
-            var nota = SensorSanity.Reject(log.Temperature, SensorSanity.StorageTemperature);
+            var nota = SensorSanity.Reject(log.TemperatureCelsius, SensorSanity.StorageTemperature);
             yield return new SensorSample
             {
                 Key = prefijo + ".temperatura",
                 Group = Group,
                 Name = "Temperatura del disco",
-                Value = nota is null ? log.Temperature : null,
+                Value = nota is null ? log.TemperatureCelsius : null,
                 Unit = "°C",
                 Available = nota is null && log.TemperatureValid,
                 Note = nota,

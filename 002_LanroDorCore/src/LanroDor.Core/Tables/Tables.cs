@@ -31,17 +31,17 @@ public static class Tables
             DataField.Of("Cache L1 instrucciones", Fmt.Integer(cpu.L1InstructionCacheKb, " KB")),
             DataField.Of("Cache L2", Fmt.Integer(cpu.L2CacheKb, " KB")),
             DataField.Of("Cache L3", Fmt.Integer(cpu.L3CacheKb, " KB")),
-            DataField.Of("Topologia de cache", cpu.CacheTopology, technical: true),
+            DataField.Of("Topologia de cache", cpu.CacheTopology, advanced: true),
             DataField.Of("Proceso de fabricacion", cpu.ProcessNode),
             DataField.Of("TDP", cpu.TdpWatts is null ? "No expuesto por Windows" : Fmt.Watts(cpu.TdpWatts)),
             DataField.Of("Virtualizacion (firmware)", Fmt.Bool(cpu.VirtualizationFirmwareEnabled, "Si", "No")),
             DataField.Of("Hipervisor presente", cpu.HypervisorPresent ? "Si" : "No"),
-            DataField.Of("Stepping", cpu.Stepping, technical: true),
-            DataField.Of("Stepping CPUID", cpu.SteppingNumber?.ToString(), technical: true),
-            DataField.Of("Revision", cpu.Revision, technical: true),
-            DataField.Of("Microcodigo", cpu.Microcode, technical: true),
-            DataField.Of("Firma CPUID", cpu.CpuidSignature, technical: true),
-            DataField.Of("ProcessorId", cpu.ProcessorId, compact: true, technical: true),
+            DataField.Of("Stepping", cpu.Stepping, advanced: true),
+            DataField.Of("Stepping CPUID", cpu.SteppingNumber?.ToString(), advanced: true),
+            DataField.Of("Revision", cpu.Revision, advanced: true),
+            DataField.Of("Microcodigo", cpu.Microcode, advanced: true),
+            DataField.Of("Firma CPUID", cpu.CpuidSignature, advanced: true),
+            DataField.Of("ProcessorId", cpu.ProcessorId, advanced: true),
             DataField.Of(
                 "Instrucciones detectadas",
                 cpu.InstructionSets.Count == 0
@@ -61,7 +61,7 @@ public static class Tables
                 DataField.Of("Cache L1 instrucciones", Fmt.Integer(cpu.L1InstructionCacheKb, " KB")),
                 DataField.Of("Cache L2 total", Fmt.Integer(cpu.L2CacheKb, " KB")),
                 DataField.Of("Cache L3 total", Fmt.Integer(cpu.L3CacheKb, " KB")),
-                DataField.Of("Topologia CPUID", cpu.CacheTopology, technical: true),
+                DataField.Of("Topologia CPUID", cpu.CacheTopology, advanced: true),
             ];
 
         if (cpu.PhysicalCores is int cores && cores > 0)
@@ -72,8 +72,8 @@ public static class Tables
                 f.Add(DataField.Of("Cache L3 por nucleo", $"{Fmt.Integer(l3 / cores, " KB")} (total dividido entre {cores} nucleos)"));
         }
 
-        f.Add(DataField.Of("Asociatividad", "No expuesta por Windows; requiere consultar la documentacion del fabricante", technical: true));
-        f.Add(DataField.Of("Numero de instancias", "No expuesto por Windows", technical: true));
+        f.Add(DataField.Of("Asociatividad", "No expuesta por Windows; requiere consultar la documentacion del fabricante", advanced: true));
+        f.Add(DataField.Of("Numero de instancias", "No expuesto por Windows", advanced: true));
 
         return f;
     }
@@ -130,12 +130,12 @@ public static class Tables
                 DataField.Of("Particionado", disk.PartitionStyle),
                 DataField.Of("Particiones", Fmt.Integer(disk.PartitionCount)),
                 DataField.Of("Disco de arranque", disk.IsBoot ? "Si" : "No"),
-                DataField.Of("Version NVMe", disk.NvmeVersion, technical: true),
-                DataField.Of("Errores de medio", Fmt.Integer(disk.MediaErrors), technical: true),
-                DataField.Of("Espacio reservado", Fmt.Percent(disk.AvailableSparePercent, 0), technical: true),
-                DataField.Of("Apagados no seguros", Fmt.Integer(disk.UnsafeShutdowns), technical: true),
-                DataField.Of("Fuente de SMART", disk.SmartSource, technical: true),
-                DataField.Of("Numero de serie", disk.SerialNumber, compact: true, technical: true),
+                DataField.Of("Version NVMe", disk.NvmeVersion, advanced: true),
+                DataField.Of("Errores de medio", Fmt.Integer(disk.MediaErrors), advanced: true),
+                DataField.Of("Espacio reservado", Fmt.Percent(disk.AvailableSparePercent, 0), advanced: true),
+                DataField.Of("Apagados no seguros", Fmt.Integer(disk.UnsafeShutdowns), advanced: true),
+                DataField.Of("Fuente de SMART", disk.SmartSource, advanced: true),
+                DataField.Of("Numero de serie", disk.SerialNumber, advanced: true),
             ];
 
         return f;
@@ -163,10 +163,10 @@ public static class Tables
             DataField.Of("Tasa de descarga", battery.DischargeRateMw is { } d ? Fmt.Watts(d / 1000.0) : null),
             DataField.Of("Tiempo restante", battery.EstimatedRunTimeMinutes is int t ? Fmt.Duration(TimeSpan.FromMinutes(t)) : null),
             DataField.Of("Fecha de fabricacion", Fmt.Date(battery.ManufactureDate)),
-            DataField.Of("Bateria de largo plazo", Fmt.Bool(battery.IsLongTerm, "Si", "No"), technical: true),
-            DataField.Of("Fuente de capacidad", battery.CapacitySource, technical: true),
-            DataField.Of("Numero de serie", battery.SerialNumber, compact: true, technical: true),
-            DataField.Of("Identificador", battery.DeviceId, compact: true, technical: true),
+            DataField.Of("Bateria de largo plazo", Fmt.Bool(battery.IsLongTerm, "Si", "No"), advanced: true),
+            DataField.Of("Fuente de capacidad", battery.CapacitySource, advanced: true),
+            DataField.Of("Numero de serie", battery.SerialNumber, advanced: true),
+            DataField.Of("Identificador", battery.DeviceId, advanced: true),
         ];
 
     /// <summary>Datos de la tarjeta de una pantalla.</summary>
@@ -190,11 +190,11 @@ public static class Tables
             DataField.Of("GPU asociada", display.AssociatedGpu),
             DataField.Of("Pantalla principal", display.IsPrimary ? "Si" : "No"),
             DataField.Of("Panel interno", display.IsInternal ? "Si" : "No"),
-            DataField.Of("Orientacion", display.Orientation, technical: true),
-            DataField.Of("Version de EDID", display.EdidVersion, technical: true),
-            DataField.Of("Modos soportados", Fmt.Integer(display.SupportedModes.Count), technical: true),
-            DataField.Of("Numero de serie", display.SerialNumber, compact: true, technical: true),
-            DataField.Of("Ruta del dispositivo", display.MonitorDevicePath, compact: true, technical: true),
+            DataField.Of("Orientacion", display.Orientation, advanced: true),
+            DataField.Of("Version de EDID", display.EdidVersion, advanced: true),
+            DataField.Of("Modos soportados", Fmt.Integer(display.SupportedModes.Count), advanced: true),
+            DataField.Of("Numero de serie", display.SerialNumber, advanced: true),
+            DataField.Of("Ruta del dispositivo", display.MonitorDevicePath, advanced: true),
         ];
 
     /// <summary>Datos de la tarjeta de un adaptador de red.</summary>
@@ -232,8 +232,8 @@ public static class Tables
                 DataField.Of("Puerta de enlace", adapter.Gateways.Count == 0 ? null : string.Join(", ", adapter.Gateways)),
                 DataField.Of("Servidores DNS", adapter.DnsServers.Count == 0 ? null : string.Join(", ", adapter.DnsServers)),
                 DataField.Of("DHCP", adapter.DhcpEnabled),
-                DataField.Of("Direccion MAC", adapter.MacAddress, compact: true, technical: true),
-                DataField.Of("Identificador", adapter.Id, compact: true, technical: true),
+                DataField.Of("Direccion MAC", adapter.MacAddress, advanced: true),
+                DataField.Of("Identificador", adapter.Id, advanced: true),
             ];
 
         return f;

@@ -303,6 +303,8 @@ public static class NvmeNative
             ErrorLogEntries = ReadUInt128(data, 176),
             WarningTemperatureKelvin = data.Length >= 200 ? BitConverter.ToUInt16(data, 196) : null,
             CriticalTemperatureKelvin = data.Length >= 202 ? BitConverter.ToUInt16(data, 198) : null,
+            Temperature2 = data.Length >= 206 && BitConverter.ToUInt16(data, 204) is var t2 && t2 > 0 ? t2 - 273.15 : null,
+            Name = $"PhysicalDrive{driveIndex}",
         };
     }
 
@@ -439,6 +441,10 @@ public static class NvmeNative
         public long? ErrorLogEntries { get; init; }
         public int? WarningTemperatureKelvin { get; init; }
         public int? CriticalTemperatureKelvin { get; init; }
+        public double? Temperature2 { get; init; }
+        public string? Name { get; init; }
+
+        public bool TemperatureValid => TemperatureCelsius is not null;
 
         public double? TemperatureCelsius => TemperatureKelvin is > 0
             ? TemperatureKelvin.Value - 273.15

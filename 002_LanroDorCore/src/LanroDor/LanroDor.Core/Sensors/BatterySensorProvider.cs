@@ -35,7 +35,7 @@ internal sealed class BatterySensorProvider : ISensorProvider
         yield return new SensorSample
         {
             Key = "battery.rate", Group = "Bateria", Name = info.IsCharging ? "Carga" : "Descarga",
-            Value = info.PowerWatts, Unit = "W", Available = true, Source = Name,
+            Value = info.PowerNowWatts, Unit = "W", Available = true, Source = Name,
         };
     }
 }

@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Management;
 using LanroDor.Core.Hardware.Native;
 using LanroDor.Core.Models;
-using LanroDor.Core.Utils;
 
 namespace LanroDor.Core.Hardware;
 
