@@ -41,7 +41,7 @@ public static class Tables
             DataField.Of("Revision", cpu.Revision, advanced: true),
             DataField.Of("Microcodigo", cpu.Microcode, advanced: true),
             DataField.Of("Firma CPUID", cpu.CpuidSignature, advanced: true),
-            DataField.Of("ProcessorId", cpu.ProcessorId, advanced: true),
+            DataField.Of("ProcessorId", cpu.ProcessorId, sensitive: true, advanced: true),
             DataField.Of(
                 "Instrucciones detectadas",
                 cpu.InstructionSets.Count == 0
@@ -135,7 +135,7 @@ public static class Tables
                 DataField.Of("Espacio reservado", Fmt.Percent(disk.AvailableSparePercent, 0), advanced: true),
                 DataField.Of("Apagados no seguros", Fmt.Integer(disk.UnsafeShutdowns), advanced: true),
                 DataField.Of("Fuente de SMART", disk.SmartSource, advanced: true),
-                DataField.Of("Numero de serie", disk.SerialNumber, advanced: true),
+                DataField.Of("Numero de serie", disk.SerialNumber, sensitive: true, advanced: true),
             ];
 
         return f;
@@ -165,8 +165,8 @@ public static class Tables
             DataField.Of("Fecha de fabricacion", Fmt.Date(battery.ManufactureDate)),
             DataField.Of("Bateria de largo plazo", Fmt.Bool(battery.IsLongTerm, "Si", "No"), advanced: true),
             DataField.Of("Fuente de capacidad", battery.CapacitySource, advanced: true),
-            DataField.Of("Numero de serie", battery.SerialNumber, advanced: true),
-            DataField.Of("Identificador", battery.DeviceId, advanced: true),
+            DataField.Of("Numero de serie", battery.SerialNumber, sensitive: true, advanced: true),
+            DataField.Of("Identificador", battery.DeviceId, sensitive: true, advanced: true),
         ];
 
     /// <summary>Datos de la tarjeta de una pantalla.</summary>
@@ -193,8 +193,8 @@ public static class Tables
             DataField.Of("Orientacion", display.Orientation, advanced: true),
             DataField.Of("Version de EDID", display.EdidVersion, advanced: true),
             DataField.Of("Modos soportados", Fmt.Integer(display.SupportedModes.Count), advanced: true),
-            DataField.Of("Numero de serie", display.SerialNumber, advanced: true),
-            DataField.Of("Ruta del dispositivo", display.MonitorDevicePath, advanced: true),
+            DataField.Of("Numero de serie", display.SerialNumber, sensitive: true, advanced: true),
+            DataField.Of("Ruta del dispositivo", display.MonitorDevicePath, sensitive: true, advanced: true),
         ];
 
     /// <summary>Datos de la tarjeta de un adaptador de red.</summary>
@@ -232,8 +232,8 @@ public static class Tables
                 DataField.Of("Puerta de enlace", adapter.Gateways.Count == 0 ? null : string.Join(", ", adapter.Gateways)),
                 DataField.Of("Servidores DNS", adapter.DnsServers.Count == 0 ? null : string.Join(", ", adapter.DnsServers)),
                 DataField.Of("DHCP", adapter.DhcpEnabled),
-                DataField.Of("Direccion MAC", adapter.MacAddress, advanced: true),
-                DataField.Of("Identificador", adapter.Id, advanced: true),
+                DataField.Of("Direccion MAC", adapter.MacAddress, sensitive: true, advanced: true),
+                DataField.Of("Identificador", adapter.Id, sensitive: true, advanced: true),
             ];
 
         return f;
