@@ -104,9 +104,9 @@ public sealed class BenchmarkTabView : TabViewBase
             string ratingText = result.Rating switch
             {
                 BenchmarkRating.Normal => "🟢 normal",
-                BenchmarkRating.Above => "🟢 por encima del rango",
-                BenchmarkRating.Below => "🟡 por debajo del rango",
-                BenchmarkRating.Abnormal => "🔴 anormalmente bajo",
+                BenchmarkRating.PorEncima => "🟢 por encima del rango",
+                BenchmarkRating.PorDebajo => "🟡 por debajo del rango",
+                BenchmarkRating.AnormalmenteBajo => "🔴 anormalmente bajo",
                 _ => "⚪ sin referencia"
             };
             line = $"{result.ScoreText} · {ratingText} · {Fmt.Duration(result.Duration)}";

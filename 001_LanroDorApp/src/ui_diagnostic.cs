@@ -43,9 +43,9 @@ public sealed class DiagnosticTabView : TabViewBase
             _summary.Clear();
             _summary.Add("Estado general", $"{Fmt.StatusIcon(report.OverallLevel)} {report.OverallTitle}", "Resumen");
             _summary.Add("Explicacion", report.OverallExplanation, "Resumen");
-            _summary.Add("Problemas graves", report.Count(Severity.Problem).ToString(), "Resumen");
-            _summary.Add("Elementos a revisar", report.Count(Severity.Warning).ToString(), "Resumen");
-            _summary.Add("Observaciones menores", report.Count(Severity.Note).ToString(), "Resumen");
+            _summary.Add("Problemas graves", report.Count(Severity.Alta).ToString(), "Resumen");
+            _summary.Add("Elementos a revisar", report.Count(Severity.Media).ToString(), "Resumen");
+            _summary.Add("Observaciones menores", report.Count(Severity.Baja).ToString(), "Resumen");
             _summary.Add("Analisis realizado", $"{report.GeneratedAt:HH:mm:ss} en {report.Duration.TotalMilliseconds:0} ms", "Resumen");
 
             foreach (var note in report.InformativeNotes)
@@ -57,7 +57,7 @@ public sealed class DiagnosticTabView : TabViewBase
         catch (Exception exception)
         {
             Log.Instance.Error("Fallo al ejecutar el diagnostico", exception);
-            AddNote("No se pudo completar el diagnostico: " + exception.Message, StatusLevel.Critical);
+            AddNote("No se pudo completar el diagnostico: " + exception.Message, StatusLevel.Problem);
         }
     }
 
@@ -65,10 +65,10 @@ public sealed class DiagnosticTabView : TabViewBase
     {
         var level = finding.Severity switch
         {
-            Severity.Problem => StatusLevel.Critical,
-            Severity.Warning => StatusLevel.Warning,
-            Severity.Note => StatusLevel.Warning,
-            _ => StatusLevel.Info
+            Severity.Alta => StatusLevel.Problem,
+            Severity.Media => StatusLevel.Warning,
+            Severity.Baja => StatusLevel.Warning,
+            _ => StatusLevel.Unknown
         };
         var group = TabViewBase.Group(Fmt.StatusIcon(level) + " " + finding.Title, level.ToString(), finding.Meaning);
         var blocks = new List<UIElement>{

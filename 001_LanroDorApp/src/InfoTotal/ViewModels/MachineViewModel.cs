@@ -354,7 +354,7 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
     {
         foreach (var tab in Tabs)
         {
-            tab.Level = tab.LevelProvider?.Invoke(snapshot) ?? StatusLevel.Informative;
+            tab.Level = tab.LevelProvider?.Invoke(snapshot) ?? StatusLevel.Unknown;
         }
     }
 
@@ -370,7 +370,7 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
         AddTab("Placa", "Ctrl+3", () => new MotherboardTabView(), s => s.Motherboard.Health.Level);
         AddTab("RAM", "Ctrl+4", () => new MemoryTabView(), s => s.Memory.Health.Level);
         AddTab("SPD", "Ctrl+5", () => new SpdTabView());
-        AddTab("GPU", "Ctrl+6", () => new GpuTabView(), s => s.PrimaryGpu?.Health.Level ?? StatusLevel.Informative);
+        AddTab("GPU", "Ctrl+6", () => new GpuTabView(), s => s.PrimaryGpu?.Health.Level ?? StatusLevel.Unknown);
         AddTab("Disco", "Ctrl+7", () => new StorageTabView(), s => WorstLevel(s.Disks.Select(d => d.Health.Level)));
         AddTab("Batería", "Ctrl+8", () => new BatteryTabView(), s => s.Battery.Health.Level);
         AddTab("Pantallas", "Ctrl+9", () => new DisplayTabView(), s => WorstLevel(s.Displays.Select(d => d.Health.Level)));
@@ -392,8 +392,8 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
 
     internal static StatusLevel WorstLevel(IEnumerable<StatusLevel> levels)
     {
-        List<StatusLevel> list = levels.Where(l => l != StatusLevel.Informative).ToList();
-        return list.Count > 0 ? list.Max() : StatusLevel.Informative;
+        List<StatusLevel> list = levels.Where(l => l != StatusLevel.Unknown).ToList();
+        return list.Count > 0 ? list.Max() : StatusLevel.Unknown;
     }
 
     /// <summary>Cambia el intervalo de refresco de sensores al instante y lo persiste.</summary>

@@ -33,5 +33,5 @@ public sealed record MachineSnapshot
     public string SensorLimitations { get; init; } = string.Empty;
 
     public GpuInfo? PrimaryGpu =>
-        Gpus.OrderByDescending(g => g.Kind == GpuKind.Discrete).FirstOrDefault();
+        Gpus.OrderByDescending(g => g.Kind == GpuKind.Dedicada).FirstOrDefault();
 }

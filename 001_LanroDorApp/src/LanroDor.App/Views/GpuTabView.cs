@@ -31,7 +31,7 @@ public sealed class GpuTabView : TabViewBase
         {
             DataField.Of("Modelo", gpu.Name),
             DataField.Of("Fabricante", gpu.VendorName),
-            DataField.Of("Tipo", gpu.Kind == GpuKind.Discrete ? "Dedicada" : gpu.Kind == GpuKind.Integrated ? "Integrada" : gpu.Kind == GpuKind.Virtual ? "Virtual" : "Sin determinar"),
+            DataField.Of("Tipo", gpu.Kind == GpuKind.Dedicada ? "Dedicada" : gpu.Kind == GpuKind.Integrada ? "Integrada" : gpu.Kind == GpuKind.Virtual ? "Virtual" : "Sin determinar"),
             DataField.Of("Arquitectura", gpu.Arch),
             DataField.Of("VRAM", Fmt.Bytes(gpu.VramBytesDedicated)),
             DataField.Of("Origen de la VRAM", gpu.VramSource),

@@ -50,12 +50,12 @@ public sealed class NetworkTabView : TabViewBase
             AddNote($"{Fmt.StatusIcon(adapter.Health.Level)} {adapter.Health.Explanation}", adapter.Health.Level);
             foreach (var suggestion in adapter.Health.Suggestions)
             {
-                AddNote(suggestion, StatusLevel.Normal);
+                AddNote(suggestion, StatusLevel.Unknown);
             }
 
             foreach (var note in adapter.Notes)
             {
-                AddNote(note, StatusLevel.Normal);
+                AddNote(note, StatusLevel.Unknown);
             }
         }
 

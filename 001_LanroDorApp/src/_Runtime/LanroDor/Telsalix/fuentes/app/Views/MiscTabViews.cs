@@ -34,9 +34,9 @@ public sealed class BatteryTabView : TabViewBase
             Row("Clasificacion",
                 battery.HealthClass switch
                 {
-                    BatteryHealthClass.Good => "🟢 Buena",
-                    BatteryHealthClass.ModerateWear => "🟡 Desgaste moderado",
-                    BatteryHealthClass.HighWear => "🔴 Desgaste alto",
+                    BatteryHealthClass.Buena => "🟢 Buena",
+                    BatteryHealthClass.DesgasteModerado => "🟡 Desgaste moderado",
+                    BatteryHealthClass.DesgasteAlto => "🔴 Desgaste alto",
                     _ => "⚪ Sin informacion"
                 }, null),
             _charge);
@@ -65,9 +65,9 @@ public sealed class BatteryTabView : TabViewBase
         Add(realtimeGroup, _voltage, _power, _flow, _remaining, _remainingEnergy);
 
         AddNote(Fmt.StatusIcon(battery.Health.Level) + " " + battery.Health.Explanation, battery.Health.Level);
-        foreach (var r in battery.Health.Reasons) AddNote(r, StatusLevel.Inactive);
-        foreach (var s in battery.Health.Suggestions) AddNote(s, StatusLevel.Inactive);
-        foreach (var n in battery.UnavailableNotes) AddNote(n, StatusLevel.Inactive);
+        foreach (var r in battery.Health.Reasons) AddNote(r, StatusLevel.Unknown);
+        foreach (var s in battery.Health.Suggestions) AddNote(s, StatusLevel.Unknown);
+        foreach (var n in battery.UnavailableNotes) AddNote(n, StatusLevel.Unknown);
         AddFullBlock("Informacion avanzada", "Detalle de la bateria", null, battery.Advanced, advanced: true);
     }
 
@@ -119,8 +119,8 @@ public sealed class DisplayTabView : TabViewBase
                 [.. rows.Where(f => f.Advanced)], advanced: true);
 
             AddNote(Fmt.StatusIcon(display.Health.Level) + " " + display.Health.Explanation, display.Health.Level);
-            foreach (var s in display.Health.Suggestions) AddNote(s, StatusLevel.Inactive);
-            foreach (var n in display.Notes) AddNote(n, StatusLevel.Inactive);
+            foreach (var s in display.Health.Suggestions) AddNote(s, StatusLevel.Unknown);
+            foreach (var n in display.Notes) AddNote(n, StatusLevel.Unknown);
 
             if (display.SupportedModes.Count > 0)
             {
@@ -149,11 +149,11 @@ public sealed class CacheTabView : TabViewBase
         AddNote(
             "Los tamanos y la topologia CPUID se leen directamente de las hojas publicas del procesador. "
             + "Cuando CPUID no esta disponible, el detalle por nucleo se muestra como no disponible.",
-            StatusLevel.Inactive);
+            StatusLevel.Unknown);
         AddNote(
             "La lectura CPUID no instala controladores ni consulta MSR; por eso algunos datos de bajo nivel "
             + "pueden seguir dependiendo del fabricante o del firmware.",
-            StatusLevel.Inactive);
+            StatusLevel.Unknown);
     }
 }
 
@@ -169,7 +169,7 @@ public sealed class MotherboardTabView : TabViewBase
                 DataField.Of("Fabricante", m.Manufacturer), DataField.Of("Modelo", m.Product),
                 DataField.Of("Revision", m.Version), DataField.Of("Chipset", m.Chipset)
             ], "Fabricante", "Modelo", "Revision", "Chipset");
-        if (m.ChipsetSource is not null) AddNote(m.ChipsetSource, StatusLevel.Inactive);
+        if (m.ChipsetSource is not null) AddNote(m.ChipsetSource, StatusLevel.Unknown);
 
         AddBlock("Firmware (BIOS/UEFI)", "BIOS", null,
             [
@@ -195,7 +195,7 @@ public sealed class MotherboardTabView : TabViewBase
 
         AddFullBlock("Informacion avanzada", "Identificadores", null, m.Advanced, advanced: false);
         AddNote(m.Health.Explanation, m.Health.Level);
-        foreach (var s in m.Health.Suggestions) AddNote(s, StatusLevel.Inactive);
+        foreach (var s in m.Health.Suggestions) AddNote(s, StatusLevel.Unknown);
     }
 }
 
@@ -223,10 +223,10 @@ public sealed class MemoryTabView : TabViewBase
 
         AddSectionTitle("Analisis automatico");
         AddNote($"{Fmt.StatusIcon(m.Health.Level)} {m.Health.Title}: {m.Health.Explanation}", m.Health.Level);
-        foreach (var r in m.Health.Reasons) AddNote(r, StatusLevel.Inactive);
-        foreach (var s in m.Health.Suggestions) AddNote(s, StatusLevel.Inactive);
+        foreach (var r in m.Health.Reasons) AddNote(r, StatusLevel.Unknown);
+        foreach (var s in m.Health.Suggestions) AddNote(s, StatusLevel.Unknown);
         foreach (var w in m.Notes) AddNote(w, StatusLevel.Warning);
-        if (m.ChannelSource is not null) AddNote("Origen del dato de canales: " + m.ChannelSource, StatusLevel.Inactive);
+        if (m.ChannelSource is not null) AddNote("Origen del dato de canales: " + m.ChannelSource, StatusLevel.Unknown);
 
         AddSectionTitle("Modulos instalados");
         foreach (var mod in m.Modules)
@@ -246,7 +246,7 @@ public sealed class MemoryTabView : TabViewBase
                 DataField.Of("Numero de serie", mod.SerialNumber)
             };
             AddFullBlock(null, "Modulo · " + mod.Slot, null, fields, advanced: true);
-            foreach (var note in mod.UnavailableNotes) AddNote(note, StatusLevel.Inactive);
+            foreach (var note in mod.UnavailableNotes) AddNote(note, StatusLevel.Unknown);
         }
 
         AddBlock("Timings y perfiles", "Datos no disponibles", null, rows,
