@@ -11,6 +11,7 @@ using LanroDor.App.Views;
 using System.Collections.Generic;
 using System.Linq;
 using LanroDor.Core;
+using LanroDor.Core.Diagnostics;
 using LanroDor.Core.Hardware;
 using LanroDor.Core.Hardware.Native;
 using LanroDor.Core.Models;
@@ -52,6 +53,9 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
         _log = log;
         _settings = settings;
         Tabs = new ObservableCollection<MachineTab>();
+        _theme = ThemeManager.Describe(settings.Current.Tema);
+        _density = settings.Current.Densidad == ViewDensity.Avanzada ? "Avanzada" : "Simple";
+        _refreshOption = settings.Current.IntervaloSensoresMs switch { 500 => "500 ms", 2000 => "2 s", 5000 => "5 s", _ => "1 s" };
 
         _timer = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromMilliseconds(Math.Max(500, settings.Current.IntervaloSensoresMs)) };
         _timer.Tick += (_, _) => RefreshDynamic();
@@ -129,9 +133,9 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
     public IReadOnlyList<string> DensityOptions { get; } = new[] { "Simple", "Avanzada" };
     public IReadOnlyList<string> RefreshOptions { get; } = new[] { "500 ms", "1 s", "2 s", "5 s" };
 
-    private string _theme = "Oscuro";
-    private string _density = "Simple";
-    private string _refreshOption = "1 s";
+    private string _theme;
+    private string _density;
+    private string _refreshOption;
 
     private static string ShortKind(StorageKind kind) => kind switch
     {
@@ -207,6 +211,13 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
             StartupEntries = startup,
             SensorLimitations = NvmlGpu.Available ? null : NvmlGpu.LoadError,
         };
+        DiagnosticReport? report = Safe("diagnostico", () => new DiagnosticEngine().Analyze(MachineDataMapper.ToMachineData(snap),
+            DiagnosticOptions.FromWarningThresholds(Settings.UmbralCpuC, Settings.UmbralGpuC, Settings.UmbralDiscoC)));
+        if (report != null)
+        {
+            OverallStatus = report.OverallLevel;
+            OverallExplanation = report.OverallExplanation;
+        }
         Publish(snap);
         _staticLoadedAt = DateTime.Now;
         _log.Info($"Deteccion completada: CPU {snap.Cpu.Model}, {gpus.Count} GPU, {displays.Count} pantallas, {disks.Count} discos, {network.Count} adaptadores, {usb.Count} dispositivos USB");
