@@ -35,8 +35,8 @@ public sealed class SystemTabView : TabViewBase
             DataField.Of("Encendido desde", os.LastBootTime is null ? null : Fmt.Date(os.LastBootTime, true)),
             DataField.Of("Tiempo encendido", Fmt.Duration(os.Uptime)),
             DataField.Of("Fecha de instalacion", Fmt.Date(os.InstallDate, false)),
-            DataField.Of("Nombre del equipo", os.HostName),
-            DataField.Of("Usuario", os.UserName),
+            DataField.Of("Nombre del equipo", os.HostName, sensitive: true),
+            DataField.Of("Usuario", os.UserName, sensitive: true),
             DataField.Of("Unidad del sistema", os.SystemDrive),
             DataField.Of("Idioma", os.SystemLocale),
             DataField.Of("Zona horaria", os.TimeZone),
@@ -65,6 +65,7 @@ public sealed class SystemTabView : TabViewBase
         AddNote(os.Health.Explanation, os.Health.Level);
         foreach (var suggestion in os.Health.Suggestions)
             AddNote(suggestion, StatusLevel.Unknown);
-        AddNote("LanroDor se ejecuta sin privilegios de administrador: el TPM, el arranque seguro, la temperatura del procesador por ACPI y los datos SMART de los discos NVMe no estan accesibles. Se muestran como 'No disponible' en lugar de estimarse. Puedes reiniciar la aplicacion con permisos elevados desde el aviso que aparece en esas pestanas.", StatusLevel.Unknown);
+        if (!os.IsElevated)
+            AddNote("LanroDor se ejecuta sin privilegios de administrador: el TPM, el arranque seguro, la temperatura del procesador por ACPI y los datos SMART de los discos NVMe no estan accesibles. Se muestran como 'No disponible' en lugar de estimarse. Puedes reiniciar la aplicacion con permisos elevados desde el aviso que aparece en esas pestanas.", StatusLevel.Unknown);
     }
 }

@@ -412,6 +412,7 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
     {
         _settings.Current.IntervaloSensoresMs = Math.Clamp(milliseconds, 250, 10000);
         _timer.Interval = TimeSpan.FromMilliseconds(_settings.Current.IntervaloSensoresMs);
+        SensorEngine.SetInterval(_timer.Interval);
         _settings.Save();
         Raise(nameof(RefreshIntervalMs));
         _log.Info($"Intervalo de sensores cambiado a {_settings.Current.IntervaloSensoresMs} ms");
@@ -532,7 +533,7 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
         return true;
     }
 
-    private int _selectedIndex;
+    private int _selectedIndex = -1;
 
     public int SelectedIndex
     {

@@ -19,7 +19,7 @@ public partial class DataGroup : UserControl
 
     public static readonly DependencyProperty StatusTooltipProperty =
         DependencyProperty.Register(nameof(StatusTooltip), typeof(string), typeof(DataGroup),
-            new PropertyMetadata(null));
+            new PropertyMetadata(null, OnStatusChanged));
 
     public static readonly DependencyProperty HeaderExtraProperty =
         DependencyProperty.Register(nameof(HeaderExtra), typeof(object), typeof(DataGroup),

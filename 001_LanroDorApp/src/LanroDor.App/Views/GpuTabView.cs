@@ -75,7 +75,7 @@ public sealed class GpuTabView : TabViewBase
         foreach (var sug in gpu.Health.Suggestions) AddNote(sug);
 
         // Información de tarjetas adicionales
-        var others = Snapshot?.Gpus.Skip(1).ToList() ?? new List<GpuInfo>();
+        var others = Snapshot?.Gpus.Where(g => !ReferenceEquals(g, gpu)).ToList() ?? new List<GpuInfo>();
         if (others.Count > 0)
         {
             AddSectionTitle("Otras tarjetas detectadas");

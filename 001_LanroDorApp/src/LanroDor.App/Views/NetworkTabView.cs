@@ -10,7 +10,7 @@ namespace LanroDor.App.Views;
 
 public sealed class NetworkTabView : TabViewBase
 {
-    private readonly Dictionary<string, DataRow> _trafficRows = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, (DataRow Download, DataRow Upload)> _trafficRows = new(StringComparer.OrdinalIgnoreCase);
     private readonly Dictionary<string, (long Sent, long Received, DateTime Time)> _samples = new(StringComparer.OrdinalIgnoreCase);
     private DataRow? _testResult;
 
@@ -44,7 +44,7 @@ public sealed class NetworkTabView : TabViewBase
             var group = Group("Trafico en tiempo real");
             var download = Row("Descarga", "Calculando...", "NetworkInterface.GetIPStatistics (diferencia entre muestras)");
             var upload = Row("Subida", "Calculando...");
-            _trafficRows[adapter.Id] = download;
+            _trafficRows[adapter.Id] = (download, upload);
             Add(group, download, upload);
 
             AddNote($"{Fmt.StatusIcon(adapter.Health.Level)} {adapter.Health.Explanation}", adapter.Health.Level);
@@ -147,7 +147,8 @@ public sealed class NetworkTabView : TabViewBase
                 continue;
             }
 
-            pair.Value.Value = $"{Fmt.BytesPerSecond(rate.Item1)} recibidos · {Fmt.BytesPerSecond(rate.Item2)} enviados";
+            pair.Value.Download.Value = Fmt.BytesPerSecond(rate.Item1);
+            pair.Value.Upload.Value = Fmt.BytesPerSecond(rate.Item2);
         }
     }
 }

@@ -104,7 +104,7 @@ public partial class App : System.Windows.Application
 
     private static void OnUserPreferenceChanged(object sender, Microsoft.Win32.UserPreferenceChangedEventArgs e)
     {
-        if (e.Category != Microsoft.Win32.UserPreferenceCategory.General)
+        if (e.Category != Microsoft.Win32.UserPreferenceCategory.General || ThemeManager.CurrentMode != AppTheme.Sistema)
             return;
         Current?.Dispatcher.BeginInvoke(() => ThemeManager.Apply(AppTheme.Sistema));
     }
