@@ -1,3 +1,4 @@
+using LanroDor.Core.Models;
 using LanroDor.Core.Reports;
 
 namespace LanroDor.Core.Tests;
@@ -7,7 +8,8 @@ public class SummaryBuilderTests
     [Fact]
     public void Build_prints_each_section_of_the_snapshot()
     {
-        string text = SummaryBuilder.Build(TestMachine.Build());
+        var machine = TestMachine.Build();
+        string text = SummaryBuilder.Build(machine with { Motherboard = machine.Motherboard with { SecureBoot = FeatureState.No("Arranque seguro") } });
 
         Assert.StartsWith("=== InfoTotal · resumen del equipo ===", text);
         Assert.Contains("[CPU] Ryzen 7 5800X", text);
@@ -18,6 +20,7 @@ public class SummaryBuilderTests
         Assert.Contains("[Disco] Samsung 980 · 931.5 GB", text);
         Assert.Contains("Estado: ✔ Correcto", text);
         Assert.Contains("Encendido: 5 h 0 min", text);
+        Assert.Contains("Arranque seguro: Desactivado · TPM: No se pudo comprobar", text);
         Assert.DoesNotContain("[Bateria]", text);
         Assert.EndsWith("=== fin del resumen ===" + Environment.NewLine, text);
     }

@@ -120,8 +120,8 @@ public static class BatteryReader
         string? manufacturer = CleanText(Cim.String(staticData, "ManufactureName"));
         string? serial = CleanText(Cim.String(staticData, "SerialNumber"));
         DateTime? manufactured = ParseManufactureDate(Cim.String(staticData, "ManufactureDate"));
-        double? designVoltage = Cim.Long(staticData, "DefaultAlert1") is > 0
-            ? Cim.Long(staticData, "DefaultAlert1")!.Value / 1000.0 : null;
+        double? designVoltage = Cim.Long(battery, "DesignVoltage") is > 0
+            ? Cim.Long(battery, "DesignVoltage")!.Value / 1000.0 : null;
 
         var unavailable = new List<string>();
         if (design == null) unavailable.Add("La capacidad de diseno no esta expuesta por el firmware de este equipo");
@@ -140,7 +140,7 @@ public static class BatteryReader
             DataField.Of("Capacidad de diseno", Fmt.MilliWattHours(design), @"root\wmi BatteryStaticData.DesignedCapacity"),
             DataField.Of("Capacidad maxima actual", Fmt.MilliWattHours(fullCharged), @"root\wmi BatteryFullChargedCapacity"),
             DataField.Of("Energia restante", Fmt.MilliWattHours(remaining), @"root\wmi BatteryStatus.RemainingCapacity"),
-            DataField.Of("Voltaje de diseno", Fmt.Volts(designVoltage), @"root\wmi BatteryStaticData.DefaultAlert1"),
+            DataField.Of("Voltaje de diseno", Fmt.Volts(designVoltage), "Win32_Battery.DesignVoltage"),
             DataField.Of("Voltaje actual", Fmt.Volts(voltage), @"root\wmi BatteryStatus.Voltage"),
             DataField.Of("Tecnologia", TechnologyText(Cim.Int(staticData, "Technology")),
                 @"root\wmi BatteryStaticData.Technology"),
@@ -188,7 +188,7 @@ public static class BatteryReader
             EstimatedRunTimeMinutes = runtimeMinutes,
             EstimatedFullChargeMinutes = fullChargeMinutes,
             IsLongTerm = Cim.Long(staticData, "Capabilities") is { } caps
-                         && (caps & 0x2L) != 0,
+                         && (caps & 0x20000000L) == 0,
             HealthPercent = healthPct,
             WearPercent = wearPct,
             HealthClass = healthClass,
@@ -258,9 +258,8 @@ public static class BatteryReader
 
     private static string? TechnologyText(int? technology) => technology switch
     {
-        0 => "Otra",
-        1 => "No recargable",
-        2 => "Recargable",
+        0 => "No recargable",
+        1 => "Recargable",
         _ => null,
     };
 

@@ -90,7 +90,7 @@ public static class MemoryReader
             var maxEx = Cim.Long(array, "MaxCapacityEx") ?? Cim.Long(array, "MaxCapacity");
             if (maxEx is > 0)
             {
-                maxCapacity = (maxCapacity ?? 0) + (maxEx > 1024 ? maxEx.Value : maxEx.Value * 1024);
+                maxCapacity = (maxCapacity ?? 0) + maxEx.Value * 1024;
             }
         }
 

@@ -15,7 +15,8 @@ public static class RegistryFacts
     internal static string? CpuBrandString => RegistryReader.String("HKLM", CentralProcessorKey, "ProcessorNameString");
     internal static string? CpuIdentifier => RegistryReader.String("HKLM", CentralProcessorKey, "Identifier");
     internal static string? CpuVendorIdentifier => RegistryReader.String("HKLM", CentralProcessorKey, "VendorIdentifier");
-    internal static string? CpuMicrocodeRevision => RegistryReader.String("HKLM", CentralProcessorKey, "Update Revision");
+    internal static string? CpuMicrocodeRevision => RegistryReader.Bytes("HKLM", CentralProcessorKey, "Update Revision") is { Length: >= 8 } revision
+        ? $"0x{BitConverter.ToUInt32(revision, 4):X}" : null;
 
     // ----------------------------------------------- BIOS y estado del arranque.
 

@@ -110,7 +110,7 @@ public static class StorageReader
                 var nvmeTemp = nvmeSmart.TemperatureCelsius;
                 if (nvmeTemp is { } nt && SensorSanity.Reject(nt, SensorSanity.StorageTemperature) is null)
                     temperature = (int?)Math.Round(nt);
-                if (nvmeSmart.WarningTemperatureKelvin is { } limit && limit > 0)
+                if (identify?.WarningCompositeTemperature is { } limit && limit > 0)
                     temperatureMax = (int?)Math.Round(limit - 273.15);
                 if (nvmeSmart.PowerOnHours is > 0 and < 2_000_000)
                     powerOnHours = (int?)nvmeSmart.PowerOnHours;
@@ -134,9 +134,8 @@ public static class StorageReader
             int? partitionStyleCode = Cim.Int(storageDisk, "PartitionStyle");
             switch (partitionStyleCode)
             {
-                case 0: partitionStyle = "MBR"; break;
-                case 1: partitionStyle = "GPT"; break;
-                case 2: partitionStyle = "GPT (sin particiones reconocidas)"; break;
+                case 1: partitionStyle = "MBR"; break;
+                case 2: partitionStyle = "GPT"; break;
                 default: partitionStyle = null; break;
             }
 

@@ -259,13 +259,11 @@ public static class NvmeNative
             SerialNumber = ReadAscii(data, 4, 20),
             ModelNumber = ReadAscii(data, 24, 40),
             FirmwareRevision = ReadAscii(data, 64, 8),
-            RecommendedArbitrationBurst = BitConverter.ToUInt16(data, 78),
-            ControllerId = BitConverter.ToUInt16(data, 80),
-            NvmeVersion = data.Length > 516
-                ? BitConverter.ToInt32(data, 512)
-                : null,
-            WarningCompositeTemperature = BitConverter.ToUInt16(data, 258),
-            CriticalCompositeTemperature = BitConverter.ToUInt16(data, 260),
+            RecommendedArbitrationBurst = data[72],
+            ControllerId = BitConverter.ToUInt16(data, 78),
+            NvmeVersion = BitConverter.ToInt32(data, 80),
+            WarningCompositeTemperature = BitConverter.ToUInt16(data, 266),
+            CriticalCompositeTemperature = BitConverter.ToUInt16(data, 268),
             MaxHwSectors = data.Length > 1028
                 ? BitConverter.ToInt32(data, 1024)
                 : null,
@@ -303,7 +301,7 @@ public static class NvmeNative
             ErrorLogEntries = ReadUInt128(data, 176),
             WarningTemperatureKelvin = data.Length >= 200 ? BitConverter.ToUInt16(data, 196) : null,
             CriticalTemperatureKelvin = data.Length >= 202 ? BitConverter.ToUInt16(data, 198) : null,
-            Temperature2 = data.Length >= 206 && BitConverter.ToUInt16(data, 204) is var t2 && t2 > 0 ? t2 - 273.15 : null,
+            Temperature2 = data.Length >= 206 && BitConverter.ToUInt16(data, 202) is var t2 && t2 > 0 ? t2 - 273.15 : null,
             Name = $"PhysicalDrive{driveIndex}",
         };
     }
