@@ -603,7 +603,6 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
     {
         _settings.Save();
         SetRefreshInterval(_settings.Current.IntervaloSensoresMs);
-        SensorEngine.SetInterval(TimeSpan.FromMilliseconds(_settings.Current.IntervaloSensoresMs));
         RebuildTabContents();
     }
 
