@@ -19,4 +19,18 @@ public class AudioReaderTests
         Assert.Equal((1, 44100, 16), AudioReader.DecodeDeviceFormat(pcm));
         Assert.Null(AudioReader.DecodeDeviceFormat(new byte[10]));
     }
+
+    [Fact]
+    public void DefaultEndpoint_is_the_active_endpoint_with_the_latest_Role0_time()
+    {
+        // SYSTEMTIME: year, month, day of week, day, hour, minute, second, milliseconds.
+        static byte[] Time(int year, int month, int day, int hour) =>
+            new[] { year, month, 0, day, hour, 0, 0, 0 }.SelectMany(w => BitConverter.GetBytes((ushort)w)).ToArray();
+        var older = Time(2026, 3, 1, 10);
+        var newer = Time(2026, 3, 1, 11);
+        var newest = Time(2027, 1, 1, 0);
+
+        Assert.Equal(2, AudioReader.DefaultEndpoint([(1, older), (2, newest), (1, newer), (1, null)]));
+        Assert.Equal(-1, AudioReader.DefaultEndpoint([(1, null), (8, newest)]));
+    }
 }
