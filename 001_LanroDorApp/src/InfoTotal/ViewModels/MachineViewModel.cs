@@ -357,8 +357,38 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
         {
             Snapshot = snapshot;
             UpdateTabStates(snapshot);
-            StatusText = $"Actualizado a las {snapshot.CapturedAt:HH:mm:ss}";
+            StatusText = TemperatureWarning(snapshot) ?? $"Actualizado a las {snapshot.CapturedAt:HH:mm:ss}";
         }));
+    }
+
+    /// <summary>
+    /// Con "Avisar cuando una temperatura supere su umbral" activo, el aviso de las piezas
+    /// que estan en su umbral o por encima; null si no hay ninguna o el aviso esta apagado.
+    /// </summary>
+    private string? TemperatureWarning(MachineSnapshot snapshot)
+    {
+        AppSettings s = _settings.Current;
+        if (!s.AlertasActivas)
+        {
+            return null;
+        }
+        List<string> over = new();
+        if (snapshot.CpuTemperature is { Available: true, Value: double cpu } && cpu >= s.UmbralCpuC)
+        {
+            over.Add($"CPU {Fmt.Celsius(cpu)} (umbral {Fmt.Celsius(s.UmbralCpuC)})");
+        }
+        if (snapshot.NvidiaMetrics?.TemperatureC is double gpu && gpu >= s.UmbralGpuC)
+        {
+            over.Add($"GPU {Fmt.Celsius(gpu)} (umbral {Fmt.Celsius(s.UmbralGpuC)})");
+        }
+        foreach (StorageDeviceInfo disk in snapshot.Disks)
+        {
+            if (disk.TemperatureC is int temp && temp >= s.UmbralDiscoC)
+            {
+                over.Add($"Disco {disk.Model} {Fmt.Celsius(temp)} (umbral {Fmt.Celsius(s.UmbralDiscoC)})");
+            }
+        }
+        return over.Count == 0 ? null : "Aviso de temperatura: " + string.Join(", ", over);
     }
 
     private void UpdateTabStates(MachineSnapshot snapshot)
