@@ -373,20 +373,18 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
             return null;
         }
         List<string> over = new();
-        if (snapshot.CpuTemperature is { Available: true, Value: double cpu } && cpu >= s.UmbralCpuC)
+        void Check(string part, double? value, double threshold)
         {
-            over.Add($"CPU {Fmt.Celsius(cpu)} (umbral {Fmt.Celsius(s.UmbralCpuC)})");
+            if (value >= threshold)
+            {
+                over.Add($"{part} {Fmt.Celsius(value)} (umbral {Fmt.Celsius(threshold)})");
+            }
         }
-        if (snapshot.NvidiaMetrics?.TemperatureC is double gpu && gpu >= s.UmbralGpuC)
-        {
-            over.Add($"GPU {Fmt.Celsius(gpu)} (umbral {Fmt.Celsius(s.UmbralGpuC)})");
-        }
+        Check("CPU", snapshot.CpuTemperature is { Available: true } cpu ? cpu.Value : null, s.UmbralCpuC);
+        Check("GPU", snapshot.NvidiaMetrics?.TemperatureC, s.UmbralGpuC);
         foreach (StorageDeviceInfo disk in snapshot.Disks)
         {
-            if (disk.TemperatureC is int temp && temp >= s.UmbralDiscoC)
-            {
-                over.Add($"Disco {disk.Model} {Fmt.Celsius(temp)} (umbral {Fmt.Celsius(s.UmbralDiscoC)})");
-            }
+            Check("Disco " + disk.Model, disk.TemperatureC, s.UmbralDiscoC);
         }
         return over.Count == 0 ? null : "Aviso de temperatura: " + string.Join(", ", over);
     }
