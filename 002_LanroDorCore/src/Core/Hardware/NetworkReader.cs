@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Text;
+using LanroDor.Core.Hardware.Native;
 using LanroDor.Core.Models;
 
 namespace LanroDor.Core.Hardware;
@@ -297,6 +298,8 @@ public static class NetworkReader
         var result = new Dictionary<string, WifiDetails>(StringComparer.OrdinalIgnoreCase);
         try
         {
+            // netsh escribe en la pagina de codigos OEM de la consola (850 en Windows en espanol), no en UTF-8.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             using var process = Process.Start(new ProcessStartInfo
             {
                 FileName = "netsh",
@@ -305,7 +308,7 @@ public static class NetworkReader
                 RedirectStandardError = true,
                 UseShellExecute = false,
                 CreateNoWindow = true,
-                StandardOutputEncoding = Encoding.UTF8
+                StandardOutputEncoding = Encoding.GetEncoding((int)Win32.GetOEMCP())
             });
             if (process == null) return result;
             var output = process.StandardOutput.ReadToEnd();
