@@ -85,7 +85,7 @@ public static class CpuReader
         int? efficientCores = null;
         string? topologyNote = null;
 
-        if (vendor == "Intel" && cores is not null && logicalProcessors is not null && logicalProcessors == cores)
+        if (vendor == "Intel" && cores is not null && logicalProcessors is not null && logicalProcessors != cores * 2)
         {
             topologyNote = "Windows no expone la topologia hibrida P-Core/E-Core por WMI en este equipo";
         }
