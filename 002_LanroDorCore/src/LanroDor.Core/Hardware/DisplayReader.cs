@@ -30,7 +30,8 @@ public static class DisplayReader
             for (uint monitorIndex = 0; ; monitorIndex++)
             {
                 Win32.DISPLAY_DEVICE monitor = Win32.DISPLAY_DEVICE.Create();
-                if (!Win32.EnumDisplayDevices(adapter.DeviceName, monitorIndex, ref monitor, 0))
+                // EDD_GET_DEVICE_INTERFACE_NAME (1): DeviceID es la ruta \\?\DISPLAY#GSM5B09#5&3697e6f&0&UID512#{guid}.
+                if (!Win32.EnumDisplayDevices(adapter.DeviceName, monitorIndex, ref monitor, 1))
                 {
                     break;
                 }
@@ -61,7 +62,12 @@ public static class DisplayReader
 
         (IReadOnlyList<DisplayModeInfo> modes, int? maxRefresh, int? nativeW, int? nativeH) = EnumerateModes(adapter.DeviceName);
 
-        byte[]? edid = ReadEdidFromRegistry(monitor.DeviceID, monitor.DeviceKey);
+        // El registro (Enum) y WMI usan el identificador de instancia DISPLAY\GSM5B09\5&3697e6f&0&UID512.
+        string instanceId = monitor.DeviceID.Split('#') is { Length: > 2 } segments
+            ? $@"{segments[0].Replace(@"\\?\", string.Empty)}\{segments[1]}\{segments[2]}"
+            : monitor.DeviceID;
+
+        byte[]? edid = ReadEdidFromRegistry(instanceId, monitor.DeviceKey);
         EdidParser.EdidResult? parsed = EdidParser.Parse(edid);
 
         // Informacion WMI del mismo monitor como respaldo cuando el EDID no se pudo leer.
@@ -69,7 +75,7 @@ public static class DisplayReader
 
         string? manufacturerCode = parsed?.ManufacturerCode
             ?? (wmi != null ? Cim.ByteArrayToString(wmi, "ManufacturerName") : null)
-            ?? ExtractVendorCode(monitor.DeviceID);
+            ?? ExtractVendorCode(instanceId);
 
         string? manufacturerName = parsed?.ManufacturerName ?? ManufacturerNames.Resolve(manufacturerCode) ?? "No disponible";
 
@@ -164,7 +170,7 @@ public static class DisplayReader
             WeekOfManufacture = week,
             DiagonalInches = parsed?.DiagonalInches,
             PhysicalSizeMm = parsed is { WidthMm: not null, HeightMm: not null } ? $"{parsed.WidthMm} x {parsed.HeightMm} mm" : null,
-            ConnectionType = ReadConnectionType(monitor.DeviceID),
+            ConnectionType = ReadConnectionType(instanceId),
             IsPrimary = isPrimary,
             IsInternal = isInternal,
             CurrentWidth = currentWidth,
