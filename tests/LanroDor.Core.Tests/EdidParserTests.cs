@@ -21,6 +21,22 @@ public class EdidParserTests
     }
 
     [Fact]
+    public void Range_limits_give_the_maximum_pixel_clock_and_a_variable_refresh_range()
+    {
+        var e = Edid();
+        // Third descriptor: range limits (tag 0xFD), 48-144 Hz, 30-160 kHz, 60 x 10 MHz, "range limits only".
+        e[93] = 0xFD; e[95] = 48; e[96] = 144; e[97] = 30; e[98] = 160; e[99] = 60; e[100] = 0x01;
+        var edid = EdidParser.Parse(e)!;
+
+        Assert.Equal(600, edid.MaxPixelClockMhz);
+        Assert.Equal((48, 144), (edid.MinVerticalHz, edid.MaxVerticalHz));
+        Assert.True(edid.HasFreeSyncRange);
+
+        e[100] = 0x00; // default GTF: a fixed-rate monitor's limits, not an adaptive range
+        Assert.False(EdidParser.Parse(e)!.HasFreeSyncRange);
+    }
+
+    [Fact]
     public void Parse_rejects_a_missing_or_short_block_and_a_wrong_header()
     {
         Assert.Null(EdidParser.Parse(null!));

@@ -88,6 +88,8 @@ public static class EdidParser
         int? preferredWidth = null;
         int? preferredHeight = null;
         int? preferredPixelClockMhz = null;
+        int? rangeMaxPixelClockMhz = null;
+        bool rangeLimitsOnly = false;
 
         for (int i = 0; i < 4; i++)
         {
@@ -131,12 +133,14 @@ public static class EdidParser
                     case 0xFF: // Monitor Serial Number
                         serialText = ReadDescriptorText(edid, offset + 5, 13);
                         break;
-                    case 0xFD: // Monitor Range Limits
-                        rangeLimits = ReadDescriptorText(edid, offset + 5, 13);
+                    case 0xFD: // Monitor Range Limits (bytes numericos, no texto)
+                        rangeLimits = $"{edid[offset + 5]}-{edid[offset + 6]} Hz, {edid[offset + 7]}-{edid[offset + 8]} kHz";
                         if (edid[offset + 5] > 0) minVertical = edid[offset + 5];
                         if (edid[offset + 6] > 0) maxVertical = edid[offset + 6];
                         if (edid[offset + 7] > 0) minHorizontal = edid[offset + 7];
                         if (edid[offset + 8] > 0) maxHorizontal = edid[offset + 8];
+                        if (edid[offset + 9] > 0) rangeMaxPixelClockMhz = edid[offset + 9] * 10; // en unidades de 10 MHz
+                        rangeLimitsOnly = edid[offset + 10] == 0x01; // solo limites, sin formula de temporizacion
                         break;
                     case 0xFE: // ASCII Text
                         notes.Add($"Descriptor de texto: {ReadDescriptorText(edid, offset + 5, 13)}");
@@ -200,7 +204,7 @@ public static class EdidParser
             WidthMm = widthCm > 0 ? widthCm * 10 : null,
             HeightMm = heightCm > 0 ? heightCm * 10 : null,
             DiagonalInches = diagonalInches,
-            MaxPixelClockMhz = preferredPixelClockMhz,
+            MaxPixelClockMhz = rangeMaxPixelClockMhz ?? preferredPixelClockMhz,
             HorizontalActivePixels = preferredWidth,
             VerticalActivePixels = preferredHeight,
             MonitorName = monitorName,
@@ -214,7 +218,8 @@ public static class EdidParser
             ExtensionCount = extensionCount,
             HasCta861 = hasCta861,
             HasHdrStaticMetadata = hasHdr,
-            HasFreeSyncRange = rangeLimits?.Contains("FreeSync", StringComparison.OrdinalIgnoreCase) == true,
+            // Rango variable (FreeSync/Adaptive-Sync): solo limites de rango y mas de 10 Hz entre minimo y maximo.
+            HasFreeSyncRange = rangeLimitsOnly && maxVertical - minVertical > 10,
             Notes = notes
         };
     }
