@@ -24,6 +24,9 @@ public class TablesTests
             "Memoria total", "Tipo", "Velocidad configurada", "Velocidad efectiva", "Velocidad nominal de los modulos",
             "Canales", "Numero de canales", "Modulos instalados", "Zocalos totales", "Zocalos libres",
             "Timings (tCL, tRCD, tRP, tRAS)");
+        // Windows already gives the configured speed in MT/s: the double data rate is not counted twice.
+        Assert.Equal("3200 MT/s (doble tasa de transferencia)",
+            Tables.Memory(machine.Memory with { ConfiguredSpeedMtps = 3200 }, null, null, null).Single(f => f.Label == "Velocidad efectiva").Value);
     }
 
     private static void AssertHasLabels(List<DataField> table, params string[] labels) =>

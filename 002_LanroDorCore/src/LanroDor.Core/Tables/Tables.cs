@@ -84,7 +84,7 @@ public static class Tables
             DataField.Of("Memoria total", Fmt.Bytes(memory.TotalPhysicalBytes)),
             DataField.Of("Tipo", memory.MemoryType),
             DataField.Of("Velocidad configurada", Fmt.Integer(memory.ConfiguredSpeedMtps, " MT/s")),
-            DataField.Of("Velocidad efectiva", memory.ConfiguredSpeedMtps is int mts ? $"{mts * 2} MT/s (doble tasa de transferencia)" : null),
+            DataField.Of("Velocidad efectiva", memory.ConfiguredSpeedMtps is int mts ? $"{mts} MT/s (doble tasa de transferencia)" : null),
             DataField.Of("Velocidad nominal de los modulos", Fmt.Integer(memory.RatedSpeedMtps, " MT/s")),
             DataField.Of("Canales", memory.ChannelMode),
             DataField.Of("Numero de canales", Fmt.Integer(memory.ChannelCount)),
