@@ -268,11 +268,15 @@ public sealed class BenchmarkEngine
                         fs.Flush(true);
                     }
 
-                    using var src = new FileStream(testFile, FileMode.Open, FileAccess.Read, FileShare.None, block, FileOptions.None);
+                    // Sin cache del sistema (FILE_FLAG_NO_BUFFERING, 0x20000000): el archivo recien escrito sigue en
+                    // memoria y se mediria la RAM. Esa lectura exige un bufer alineado al sector (4 KB).
+                    byte[] direct = GC.AllocateUninitializedArray<byte>(block + 4096, pinned: true);
+                    int align = (int)(-(long)Marshal.UnsafeAddrOfPinnedArrayElement(direct, 0) & 4095);
+                    using var src = new FileStream(testFile, FileMode.Open, FileAccess.Read, FileShare.None, 0, (FileOptions)0x20000000);
                     timer.Start();
                     long read = 0;
                     int n;
-                    while ((n = src.Read(buffer, 0, block)) > 0 && !_cancelled)
+                    while ((n = src.Read(direct, align, block)) > 0 && !_cancelled)
                     {
                         read += n;
                         Progress?.Invoke($"Leyendo {Fmt.Bytes(read)} de {Fmt.Bytes(totalBytes)}", read * 100.0 / totalBytes);
