@@ -90,6 +90,12 @@ public sealed class NvmlGpu
     [DllImport(Nvml, CallingConvention = CallingConvention.Cdecl, EntryPoint = "nvmlDeviceGetPciInfo_v3")]
     private static extern int nvmlDeviceGetPciInfo_v3(nint device, ref NvmlPciInfo pci);
 
+    [DllImport(Nvml, CallingConvention = CallingConvention.Cdecl, EntryPoint = "nvmlDeviceGetCurrPcieLinkGeneration")]
+    private static extern int nvmlDeviceGetCurrPcieLinkGeneration(nint device, out uint currLinkGen);
+
+    [DllImport(Nvml, CallingConvention = CallingConvention.Cdecl, EntryPoint = "nvmlDeviceGetCurrPcieLinkWidth")]
+    private static extern int nvmlDeviceGetCurrPcieLinkWidth(nint device, out uint currLinkWidth);
+
     [DllImport(Nvml, CallingConvention = CallingConvention.Cdecl, EntryPoint = "nvmlDeviceGetAttribute")]
     private static extern int nvmlDeviceGetAttribute(nint device, int attribute, out int value, ref int size);
 
@@ -124,10 +130,8 @@ public sealed class NvmlGpu
         public uint Device;
         public uint PciDeviceId;
         public uint PciSubSystemId;
-        public uint CurrentLinkGen;
-        public uint CurrentLinkWidth;
-        public nint BusId;
-        public nint BusIdLegacyPtr;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
+        public byte[] BusId;
     }
 
     private NvmlGpu(nint device, int index)
@@ -470,19 +474,23 @@ public sealed class NvmlGpu
     {
         try
         {
-            var pci = new NvmlPciInfo { BusIdLegacy = new byte[16] };
+            var pci = new NvmlPciInfo { BusIdLegacy = new byte[16], BusId = new byte[32] };
             if (nvmlDeviceGetPciInfo_v3(_device, ref pci) != 0)
             {
                 return null;
             }
+
+            // nvmlPciInfo_t no lleva el enlace actual: NVML lo da por funciones propias.
+            nvmlDeviceGetCurrPcieLinkGeneration(_device, out var currentGen);
+            nvmlDeviceGetCurrPcieLinkWidth(_device, out var currentWidth);
 
             var maxGen = GetAttribute(NVML_DEVICE_ATTR_PCIE_MAX_LINK_GEN);
             var maxWidth = GetAttribute(NVML_DEVICE_ATTR_PCIE_MAX_LINK_WIDTH);
 
             return (
                 (
-                    (int)pci.CurrentLinkGen,
-                    (int)pci.CurrentLinkWidth
+                    (int)currentGen,
+                    (int)currentWidth
                 ),
                 (
                     (int?)maxGen ?? 0,
