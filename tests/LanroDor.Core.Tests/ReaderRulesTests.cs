@@ -102,7 +102,8 @@ public class ReaderRulesTests
 
     [Theory]
     [InlineData(GpuVendor.Nvidia, "32.0.15.6636", "566.36", "566.36 (NVIDIA)")]
-    [InlineData(GpuVendor.Amd, "32.0.15.6636", "566.36", "32.0.15.6636 (Windows) · 566.36 (comercial)")]
+    [InlineData(GpuVendor.Nvidia, "32.0.15.6636", null, "32.0.15.6636 (Windows) · 566.36 (comercial)")]
+    [InlineData(GpuVendor.Amd, "31.0.21921.1000", null, "31.0.21921.1000")]
     [InlineData(GpuVendor.Intel, "10.18.10", null, "10.18.10")]
     [InlineData(GpuVendor.Desconocida, null, null, null)]
     public void Gpu_driver_version_prefers_nvml_else_rebuilds_the_retail_number(GpuVendor vendor, string? wmi, string? nvml, string? expected) =>

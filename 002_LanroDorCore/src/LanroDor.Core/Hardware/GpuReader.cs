@@ -255,7 +255,7 @@ public static class GpuReader
         // AV1: las generaciones Ada Lovelace y Blackwell lo soportan; el resto no.
         encoders.Add(FeatureState.Unknown("AV1 (codificacion)", architecture switch
         {
-            "Ada Lovelace" or "Blackwell"
+            { } arch when arch.StartsWith("Ada Lovelace") || arch.StartsWith("Blackwell")
                 => "El modelo soporta AV1; la confirmacion depende del controlador",
             null => "No se pudo comprobar",
             _ => "Este modelo no incluye codificacion AV1",
@@ -407,9 +407,9 @@ public static class GpuReader
 
     /// <summary>
     /// Da formato a la versión del controlador. En NVIDIA con NVML disponible se usa la
-    /// versión de NVML. En otro caso, una versión de Windows de cuatro partes se muestra
+    /// versión de NVML. Sin NVML, una versión NVIDIA de Windows de cuatro partes se muestra
     /// junto a la versión comercial reconstruida a partir del último dígito de la tercera
-    /// parte y la cuarta parte (p. ej. 32.0.15.6663 -> 566.63).
+    /// parte y la cuarta parte (p. ej. 32.0.15.6663 -> 566.63); otros fabricantes, tal cual.
     /// </summary>
     internal static string? FormatDriverVersion(GpuVendor vendor, string? wmiVersion, string? nvmlVersion)
     {
@@ -421,7 +421,7 @@ public static class GpuReader
         if (!string.IsNullOrWhiteSpace(wmiVersion) && wmiVersion.Contains('.'))
         {
             var partes = wmiVersion.Split('.');
-            if (partes.Length == 4 && int.TryParse(partes[2], out var tercera) && int.TryParse(partes[3], out var build))
+            if (vendor == GpuVendor.Nvidia && partes.Length == 4 && int.TryParse(partes[2], out var tercera) && int.TryParse(partes[3], out var build))
             {
                 var digitosUtiles = tercera % 10;
                 var cinco = digitosUtiles + build.ToString().PadLeft(4, '0');
