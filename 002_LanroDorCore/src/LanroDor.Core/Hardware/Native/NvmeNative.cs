@@ -282,9 +282,6 @@ public static class NvmeNative
         if (data == null || data.Length < 200)
             return null;
 
-        // Los umbrales de temperatura no estan en este log (bytes 192-199 son minutos sobre
-        // cada umbral): son WCTEMP y CCTEMP de Identify Controller.
-        var identify = TryIdentifyController(driveIndex);
         return new NvmeSmartLog
         {
             CriticalWarning = data[0],
@@ -302,8 +299,8 @@ public static class NvmeNative
             UnsafeShutdowns = ReadUInt128(data, 144),
             MediaErrors = ReadUInt128(data, 160),
             ErrorLogEntries = ReadUInt128(data, 176),
-            WarningTemperatureKelvin = identify?.WarningCompositeTemperature,
-            CriticalTemperatureKelvin = identify?.CriticalCompositeTemperature,
+            // Los umbrales de temperatura no estan en este log (bytes 192-199 son minutos sobre cada
+            // umbral): son WCTEMP y CCTEMP de TryIdentifyController, que ya consulta StorageReader.
             Temperature2 = data.Length >= 206 && BitConverter.ToUInt16(data, 202) is var t2 && t2 > 0 ? t2 - 273.15 : null,
             Name = $"PhysicalDrive{driveIndex}",
         };
