@@ -1,6 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
-using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
@@ -53,7 +51,7 @@ public partial class App : System.Windows.Application
         catch (Exception error)
         {
             log.Error("FALLO durante el arranque", error);
-            var chain = new System.Collections.Generic.List<string>();
+            var chain = new List<string>();
             Exception? current = error;
             for (int i = 0; current != null && i < 6; i++, current = current.InnerException)
                 chain.Add(current.GetType().Name + ": " + current.Message);

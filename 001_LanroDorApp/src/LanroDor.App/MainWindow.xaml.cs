@@ -39,7 +39,7 @@ public partial class MainWindow : Window
                     break;
             }
         };
-        Machine.OnTabContentInvalidated += ApplySelectedTab;
+        Machine.TabContentInvalidated += ApplySelectedTab;
         UpdateOverlay();
         ApplySelectedTab();
     }
@@ -101,7 +101,7 @@ public partial class MainWindow : Window
         }
         if (ctrl && alt)
         {
-            var names = new System.Collections.Generic.Dictionary<Key, string>
+            var names = new Dictionary<Key, string>
             {
                 [Key.U] = "USB",
                 [Key.A] = "Audio",

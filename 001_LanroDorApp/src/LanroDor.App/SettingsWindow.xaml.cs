@@ -41,7 +41,7 @@ public partial class SettingsWindow : Window
         ProviderText.Text = unavailable.Count == 0
             ? "Todos los proveedores de sensores estan disponibles en este equipo."
             : string.Join(System.Environment.NewLine,
-                unavailable.Select(p => "· " + p.Item1 + ": " + p.Item3));
+                unavailable.Select(p => "· " + p.Group + ": " + p.Reason));
     }
 
     private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -211,7 +211,7 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
             StartupEntries = startup,
             SensorLimitations = NvmlGpu.Available ? null : NvmlGpu.LoadError,
         };
-        DiagnosticReport? report = Safe("diagnostico", () => new DiagnosticEngine().Analyze(MachineDataMapper.ToMachineData(snap),
+        DiagnosticReport? report = Safe("diagnostico", () => new DiagnosticEngine().Analyze(snap.ToMachineData(),
             DiagnosticOptions.FromWarningThresholds(Settings.UmbralCpuC, Settings.UmbralGpuC, Settings.UmbralDiscoC)));
         if (report != null)
         {
@@ -424,9 +424,9 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
         SelectedIndex = 0;
     }
 
-    private void AddTab(string name, string shortcut, Func<object> factory, Func<MachineSnapshot, StatusLevel>? level = null)
+    private void AddTab(string name, string shortcut, Func<object> factory, Func<MachineSnapshot, StatusLevel>? levelProvider = null)
     {
-        Tabs.Add(new MachineTab(name, shortcut, factory, level));
+        Tabs.Add(new MachineTab(name, shortcut, factory, levelProvider));
     }
 
     internal static StatusLevel WorstLevel(IEnumerable<StatusLevel> levels)
@@ -580,8 +580,7 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
     {
         if (index < 0 || index >= Tabs.Count) return;
         SelectedIndex = index;
-        var tab = Tabs[index];
-        _ = tab.Content;
+        _ = Tabs[index].Content;
     }
 
     public bool IsLoading => Snapshot == null;
@@ -647,10 +646,10 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
         SelectedIndex = index;
         var selected = Tabs.ElementAtOrDefault(index);
         selected?.ResetContent();
-        OnTabContentInvalidated?.Invoke();
+        TabContentInvalidated?.Invoke();
     }
 
-    public event Action? OnTabContentInvalidated;
+    public event Action? TabContentInvalidated;
 
     public event Action? SnapshotPublished;
 
@@ -661,7 +660,7 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
         {
             return;
         }
-        bool ok = LanroDor.App.Controls.DataRow.TryCopy(SummaryBuilder.Build(MachineDataMapper.ToMachineData(snap)));
+        bool ok = DataRow.TryCopy(SummaryBuilder.Build(snap.ToMachineData()));
         StatusText = ok ? "Resumen copiado al portapapeles" : "No se pudo copiar el resumen";
     }
 
@@ -675,12 +674,12 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
         }
         try
         {
-            var result = ReportWriter.WriteAll(MachineDataMapper.ToMachineData(snap), _settings.Current.OcultarDatosSensibles);
+            var result = ReportWriter.WriteAll(snap.ToMachineData(), _settings.Current.OcultarDatosSensibles);
             StatusText = "Reporte generado en " + result.Folder;
             _log.Info($"Reporte generado en {result.Folder} ({result.Files.Count} archivos)");
             try
             {
-                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(result.Folder) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(result.Folder) { UseShellExecute = true });
             }
             catch
             {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using LanroDor.Core.Models;
 using LanroDor.App.Services;
-using LanroDor.App.ViewModels;
 
 namespace LanroDor.App.ViewModels
 {
@@ -129,10 +127,10 @@ namespace LanroDor.App.ViewModels
         {
             try
             {
-                var api = Microsoft.Win32.Registry.GetValue(
+                var value = Microsoft.Win32.Registry.GetValue(
                     @"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\Themes\Personalize",
                     "AppsUseLightTheme", null);
-                return api is int i && i != 0;
+                return value is int i && i != 0;
             }
             catch
             {

@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using LanroDor.App.Controls;
-using LanroDor.App.Services;
-using LanroDor.App.Views;
 using LanroDor.Core;
-using LanroDor.Core.Benchmarks;
-using LanroDor.Core.Diagnostics;
-using LanroDor.Core.Hardware;
 using LanroDor.Core.Models;
-using LanroDor.Core.Reports;
 
 namespace LanroDor.App.Views;
 

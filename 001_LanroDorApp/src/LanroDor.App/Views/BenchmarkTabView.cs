@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using LanroDor.App.Controls;
 using LanroDor.App.Services;
 using LanroDor.App.ViewModels;
-using LanroDor.App.Views;
 using LanroDor.Core;
 using LanroDor.Core.Benchmarks;
 using LanroDor.Core.Models;

@@ -93,10 +93,10 @@ public sealed class CpuTabView : TabViewBase
         if (_throttle is not null)
         {
             var reasons = s.NvidiaMetrics?.ThrottleReasons ?? Core.Hardware.Native.NvmlThrottleReasons.None;
-            bool therm = reasons.HasFlag(Core.Hardware.Native.NvmlThrottleReasons.SwThermalSlowdown)
+            bool thermal = reasons.HasFlag(Core.Hardware.Native.NvmlThrottleReasons.SwThermalSlowdown)
                 || reasons.HasFlag(Core.Hardware.Native.NvmlThrottleReasons.HwThermalSlowdown);
-            _throttle.Value = therm ? "Posible reduccion por temperatura (GPU)" : "Sin evidencia de reduccion de frecuencia";
-            _throttle.Status = therm ? "revisar" : null;
+            _throttle.Value = thermal ? "Posible reduccion por temperatura (GPU)" : "Sin evidencia de reduccion de frecuencia";
+            _throttle.Status = thermal ? "revisar" : null;
         }
     }
 }

@@ -35,7 +35,7 @@ public sealed class DiagnosticTabView : TabViewBase
         _builtSnapshot = true;
         try
         {
-            MachineData data = MachineDataMapper.ToMachineData(snapshot);
+            MachineData data = snapshot.ToMachineData();
             var engine = new DiagnosticEngine();
             var options = DiagnosticOptions.FromWarningThresholds(machine.Settings.UmbralCpuC, machine.Settings.UmbralGpuC, machine.Settings.UmbralDiscoC);
             DiagnosticReport report = engine.Analyze(data, options);
@@ -70,16 +70,16 @@ public sealed class DiagnosticTabView : TabViewBase
             Severity.Baja => StatusLevel.Warning,
             _ => StatusLevel.Unknown
         };
-        var group = TabViewBase.Group(Fmt.StatusIcon(level) + " " + finding.Title, level.ToString(), finding.Meaning);
-        var blocks = new List<UIElement>{
-            TabViewBase.Row("Categoria", finding.Category),
-            TabViewBase.Row("Gravedad", finding.Severity.ToString()),
-            TabViewBase.Row("Que significa", finding.Meaning),
-            TabViewBase.Row("Posible causa", finding.ProbableCause)
+        var group = Group(Fmt.StatusIcon(level) + " " + finding.Title, level.ToString(), finding.Meaning);
+        var rows = new List<UIElement>{
+            Row("Categoria", finding.Category),
+            Row("Gravedad", finding.Severity.ToString()),
+            Row("Que significa", finding.Meaning),
+            Row("Posible causa", finding.ProbableCause)
         };
-        if (finding.WhatToCheck.Count > 0) blocks.Add(TabViewBase.Row("Que revisar", string.Join(" · ", finding.WhatToCheck)));
-        if (finding.Evidence.Count > 0) blocks.Add(TabViewBase.Row("Datos comprobados", string.Join(" · ", finding.Evidence)));
-        if (finding.RelatedPage is not null) blocks.Add(TabViewBase.Row("Donde ampliar", finding.RelatedPage));
-        Add(group, blocks.ToArray());
+        if (finding.WhatToCheck.Count > 0) rows.Add(Row("Que revisar", string.Join(" · ", finding.WhatToCheck)));
+        if (finding.Evidence.Count > 0) rows.Add(Row("Datos comprobados", string.Join(" · ", finding.Evidence)));
+        if (finding.RelatedPage is not null) rows.Add(Row("Donde ampliar", finding.RelatedPage));
+        Add(group, rows.ToArray());
     }
 }

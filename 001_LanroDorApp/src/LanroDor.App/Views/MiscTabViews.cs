@@ -83,7 +83,7 @@ public sealed class BatteryTabView : TabViewBase
         if (_flow is not null) _flow.Value = battery.PowerFlow ?? "No disponible";
         if (_remaining is not null)
             _remaining.Value = battery.EstimatedRunTimeMinutes is { } m and > 0
-                ? Fmt.Duration(System.TimeSpan.FromMinutes((long)m)) : "No disponible";
+                ? Fmt.Duration(System.TimeSpan.FromMinutes(m)) : "No disponible";
         if (_remainingEnergy is not null) _remainingEnergy.Value = Fmt.MilliWattHours(battery.CurrentCapacityMwh);
     }
 }

@@ -11,7 +11,7 @@ namespace LanroDor.App.Views;
 public sealed class NetworkTabView : TabViewBase
 {
     private readonly Dictionary<string, (DataRow Download, DataRow Upload)> _trafficRows = new(StringComparer.OrdinalIgnoreCase);
-    private readonly Dictionary<string, (long Sent, long Received, DateTime Time)> _samples = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, (long Received, long Sent, DateTime Time)> _samples = new(StringComparer.OrdinalIgnoreCase);
     private DataRow? _testResult;
 
     protected override void Build()
@@ -147,8 +147,8 @@ public sealed class NetworkTabView : TabViewBase
                 continue;
             }
 
-            pair.Value.Download.Value = Fmt.BytesPerSecond(rate.Item1);
-            pair.Value.Upload.Value = Fmt.BytesPerSecond(rate.Item2);
+            pair.Value.Download.Value = Fmt.BytesPerSecond(rate.BytesInPerSec);
+            pair.Value.Upload.Value = Fmt.BytesPerSecond(rate.BytesOutPerSec);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using LanroDor.App.Controls;
 using LanroDor.App.Services;
 using LanroDor.App.ViewModels;
-using LanroDor.App.Views;
 using LanroDor.Core;
 using LanroDor.Core.Hardware;
 using LanroDor.Core.Models;
