@@ -226,10 +226,10 @@ public static class DisplayReader
         List<string> keys = new();
 
         // Primera opcion: identificador del monitor con el sufijo de instancia de WmiMonitorID.
-        string? instanceRid = GetMonitorInstanceRid();
-        if (!string.IsNullOrWhiteSpace(monitorDeviceId) && instanceRid != null)
+        string? instanceSuffix = GetMonitorInstanceSuffix();
+        if (!string.IsNullOrWhiteSpace(monitorDeviceId) && instanceSuffix != null)
         {
-            keys.Add($@"SYSTEM\CurrentControlSet\Enum\{monitorDeviceId}{instanceRid}");
+            keys.Add($@"SYSTEM\CurrentControlSet\Enum\{monitorDeviceId}{instanceSuffix}");
         }
 
         if (!string.IsNullOrWhiteSpace(monitorDeviceId))
@@ -253,7 +253,7 @@ public static class DisplayReader
     /// Obtiene el sufijo de instancia del primer monitor de WmiMonitorID
     /// (por ejemplo "..._0" -> "_0").
     /// </summary>
-    private static string? GetMonitorInstanceRid()
+    private static string? GetMonitorInstanceSuffix()
     {
         System.Management.ManagementBaseObject? monitorId = Cim.First(
             "root\\wmi",
@@ -264,11 +264,11 @@ public static class DisplayReader
             return null;
         }
 
-        int lastSlash = instanceName.LastIndexOf('_');
-        if (lastSlash > 0 && lastSlash == instanceName.Length - 2 && char.IsDigit(instanceName[^1]))
+        int lastUnderscore = instanceName.LastIndexOf('_');
+        if (lastUnderscore > 0 && lastUnderscore == instanceName.Length - 2 && char.IsDigit(instanceName[^1]))
         {
             // El InstanceName termina en _0, _1 ...
-            return instanceName[lastSlash..];
+            return instanceName[lastUnderscore..];
         }
 
         return null;
@@ -352,7 +352,7 @@ public static class DisplayReader
         // Se compara por los segmentos separados por '#' (fabricante/producto e instancia).
         string[] parts = deviceId.Split('#');
         string? modelSegment = parts.Length > 1 ? parts[1] : null;
-        string? productSegment = parts.Length > 2 ? parts[2] : null;
+        string? instanceSegment = parts.Length > 2 ? parts[2] : null;
 
         foreach (System.Management.ManagementBaseObject monitor in Cim.Query("root\\wmi", "SELECT * FROM WmiMonitorID", out _))
         {
@@ -367,7 +367,7 @@ public static class DisplayReader
                 return monitor;
             }
 
-            if (productSegment != null && instanceName.Contains(productSegment, StringComparison.OrdinalIgnoreCase))
+            if (instanceSegment != null && instanceName.Contains(instanceSegment, StringComparison.OrdinalIgnoreCase))
             {
                 return monitor;
             }

@@ -165,15 +165,15 @@ public static class EdidParser
                     int detailedTimingStart = edid[blockOffset + 2];
                     if (detailedTimingStart >= 4 && detailedTimingStart < 128)
                     {
-                        int dataBlockOffset = blockOffset + detailedTimingStart;
+                        int dataBlocksEnd = blockOffset + detailedTimingStart;
                         int dataIndex = blockOffset + 4;
-                        while (dataIndex < dataBlockOffset)
+                        while (dataIndex < dataBlocksEnd)
                         {
                             byte header = edid[dataIndex];
                             int tagCode = (header >> 5) & 0x07;
                             int length = header & 0x1F;
 
-                            if (header == 0 || dataIndex + length >= dataBlockOffset)
+                            if (header == 0 || dataIndex + length >= dataBlocksEnd)
                                 break;
 
                             // Extended tag (0x07)

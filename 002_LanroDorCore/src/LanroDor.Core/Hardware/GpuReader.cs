@@ -423,9 +423,9 @@ public static class GpuReader
             var partes = wmiVersion.Split('.');
             if (vendor == GpuVendor.Nvidia && partes.Length == 4 && int.TryParse(partes[2], out var tercera) && int.TryParse(partes[3], out var build))
             {
-                var digitosUtiles = tercera % 10;
-                var cinco = digitosUtiles + build.ToString().PadLeft(4, '0');
-                var reconstruido = cinco[..3] + "." + cinco[3..];
+                var ultimoDigito = tercera % 10;
+                var digitosComerciales = ultimoDigito + build.ToString().PadLeft(4, '0');
+                var reconstruido = digitosComerciales[..3] + "." + digitosComerciales[3..];
                 return wmiVersion + " (Windows) · " + reconstruido + " (comercial)";
             }
             return wmiVersion;

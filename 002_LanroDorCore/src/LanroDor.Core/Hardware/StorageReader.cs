@@ -68,15 +68,15 @@ public static class StorageReader
             {
                 identify = NvmeNative.TryIdentifyController(index);
                 byte[]? raw = NvmeNative.QueryNvme(index,
-                    2, 2, 0, 512,
-                    out var returned, out string? ioError, out int win32);
+                    NvmeNative.NVMeDataTypeLogPage, NvmeNative.NVMeLogPageSmartHealthInfo, 0, 512,
+                    out var returned, out string? ioError, out int win32Error);
                 string status = raw is not null
                     ? raw.Length + " bytes"
                     : "sin datos";
                 TraceLog.Trace(
                     $"Disco {index}: SMART por IOCTL -> {status}, " +
                     $"controlador devolvio {returned} bytes, " +
-                    $"error={ioError ?? "ninguno"}, win32={win32}");
+                    $"error={ioError ?? "ninguno"}, win32={win32Error}");
                 if (raw is not null)
                 {
                     nvmeSmart = NvmeNative.TrySmartLog(index);
@@ -100,15 +100,14 @@ public static class StorageReader
                 else if (ioError is not null)
                 {
                     smartAccessError = ioError;
-                    requiresElevation = win32 == 5;
+                    requiresElevation = win32Error == 5;
                     unavailable.Add("Datos SMART NVMe no accesibles: " + ioError);
                 }
             }
 
             if (nvmeSmart is not null)
             {
-                var nvmeTemp = nvmeSmart.TemperatureCelsius;
-                if (nvmeTemp is { } nt && SensorSanity.Reject(nt, SensorSanity.StorageTemperature) is null)
+                if (nvmeSmart.TemperatureCelsius is { } nt && SensorSanity.Reject(nt, SensorSanity.StorageTemperature) is null)
                     temperature = (int?)Math.Round(nt);
                 if (identify?.WarningCompositeTemperature is { } limit && limit > 0)
                     temperatureMax = (int?)Math.Round(limit - 273.15);
@@ -156,7 +155,7 @@ public static class StorageReader
             advanced.Add(DataField.Of("Espacio reservado disponible", nvmeSmart?.AvailableSparePercent is { } spare ? $"{spare} %" : null, "NVMe SMART"));
             advanced.Add(DataField.Of("Errores de medio", nvmeSmart?.MediaErrors?.ToString(), "NVMe SMART"));
             advanced.Add(DataField.Of("Apagados no seguros", nvmeSmart?.UnsafeShutdowns?.ToString(), "NVMe SMART"));
-            advanced.Add(DataField.Of("Ciclos de encendido", nvmeSmart?.PowerCycles?.ToString() ?? (startStop is int init ? init.ToString() : null), "NVMe SMART / Reliability Counter"));
+            advanced.Add(DataField.Of("Ciclos de encendido", nvmeSmart?.PowerCycles?.ToString() ?? startStop?.ToString(), "NVMe SMART / Reliability Counter"));
             advanced.Add(DataField.Of("Errores de lectura", readErrors?.ToString(), "MSFT_StorageReliabilityCounter"));
             advanced.Add(DataField.Of("Errores de escritura", writeErrors?.ToString(), "MSFT_StorageReliabilityCounter"));
             advanced.Add(DataField.Of("Tiempo ocupado del controlador", nvmeSmart?.ControllerBusyTimeMinutes is { } busy ? $"{busy} minutos" : null, "NVMe SMART"));
@@ -236,7 +235,7 @@ public static class StorageReader
 
         foreach (var partition in partitions)
         {
-            string deviceId = Cim.String(partition!, "DeviceID") ?? string.Empty;
+            string deviceId = Cim.String(partition, "DeviceID") ?? string.Empty;
             if (string.IsNullOrWhiteSpace(deviceId)) continue;
 
             var logicalDisks = Cim.Query(
@@ -245,7 +244,7 @@ public static class StorageReader
 
             foreach (var logical in logicalDisks)
             {
-                string drive = Cim.String(logical!, "DeviceID") ?? string.Empty;
+                string drive = Cim.String(logical, "DeviceID") ?? string.Empty;
                 if (string.IsNullOrWhiteSpace(drive)) continue;
                 long? size = Cim.Long(logical, "Size");
                 long? free = Cim.Long(logical, "FreeSpace");

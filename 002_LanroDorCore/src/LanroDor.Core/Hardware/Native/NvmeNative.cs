@@ -159,7 +159,7 @@ public static class NvmeNative
 
         int spsd = STORAGE_PROTOCOL_SPECIFIC_DATA.Size; // 40
 
-        int totalSize = 8 + spsd + dataLength; // 48 + datos
+        int totalSize = STORAGE_PROPERTY_QUERY.HeaderSize + spsd + dataLength; // 48 + datos
 
         nint buffer = Marshal.AllocHGlobal(totalSize);
         try
@@ -168,15 +168,15 @@ public static class NvmeNative
 
             // Header de entrada
             Marshal.WriteInt32(buffer, 0, StorageDeviceProtocolSpecificProperty);  // PropertyId
-            Marshal.WriteInt32(buffer, 4, 0);  // QueryType
+            Marshal.WriteInt32(buffer, 4, PropertyStandardQuery);  // QueryType
 
             // STORAGE_PROTOCOL_SPECIFIC_DATA en offset +8
-            int d = 8;                                                // datos empiezan en buffer[+8]
-            Marshal.WriteInt32(buffer, d + 0, 3);          // ProtocolType = NVMe
+            int d = STORAGE_PROPERTY_QUERY.HeaderSize;                                                // datos empiezan en buffer[+8]
+            Marshal.WriteInt32(buffer, d + 0, ProtocolTypeNvme);          // ProtocolType = NVMe
             Marshal.WriteInt32(buffer, d + 4, dataType);   // DataType
             Marshal.WriteInt32(buffer, d + 8, requestValue);  // ProtocolDataRequestValue
             Marshal.WriteInt32(buffer, d + 12, requestSubValue); // ProtocolDataRequestSubValue
-            Marshal.WriteInt32(buffer, d + 16, 40);           // ProtocolDataOffset
+            Marshal.WriteInt32(buffer, d + 16, spsd);           // ProtocolDataOffset
             Marshal.WriteInt32(buffer, d + 20, dataLength);   // ProtocolDataLength
 
             if (!DeviceIoControl(handle.Handle, IoctlStorageQueryProperty,
@@ -201,11 +201,11 @@ public static class NvmeNative
             int retLen = Marshal.ReadInt32(buffer, d + 20);
             int retOffset = Marshal.ReadInt32(buffer, d + 16);
 
-            if (retOffset < 40) retOffset = spsd;
+            if (retOffset < spsd) retOffset = spsd;
 
             // Los datos comienzan donde el controlador indica el offset;
             // se valida contra el tamaño efectivamente devuelto
-            int dataStart = 8 + retOffset;
+            int dataStart = STORAGE_PROPERTY_QUERY.HeaderSize + retOffset;
             int effectiveLen = (int)Math.Min((uint)totalSize, bytesReturned);
 
             if (dataStart >= effectiveLen)

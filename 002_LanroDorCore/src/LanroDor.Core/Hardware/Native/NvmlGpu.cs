@@ -493,8 +493,8 @@ public sealed class NvmlGpu
                     (int)currentWidth
                 ),
                 (
-                    (int?)maxGen ?? 0,
-                    (int?)maxWidth ?? 0
+                    maxGen ?? 0,
+                    maxWidth ?? 0
                 )
             );
         }
@@ -508,9 +508,8 @@ public sealed class NvmlGpu
     {
         try
         {
-            var value = 0;
             var size = sizeof(int);
-            return nvmlDeviceGetAttribute(_device, attribute, out value, ref size) == 0 ? value : null;
+            return nvmlDeviceGetAttribute(_device, attribute, out var value, ref size) == 0 ? value : null;
         }
         catch
         {
