@@ -88,7 +88,7 @@ public sealed class DiagnosticEngine
         if (critical.Count > 0)
         {
             level = StatusLevel.Problem;
-            title = $"Se detectaron problemas que conviene atender";
+            title = "Se detectaron problemas que conviene atender";
             explanation = "Hay al menos una condicion objetivamente mala. Revisa la lista: cada elemento explica el motivo y los datos que lo sustentan.";
         }
         else if (onlyMedium.Count > 0 || onlyLow.Count > 0)
@@ -383,7 +383,7 @@ public sealed class DiagnosticEngine
             Id = $"disco.temperatura.{hot.Index}",
             Title = "Temperatura alta en el disco",
             Category = "Temperaturas y refrigeracion",
-            Severity = (double)(hot.TemperatureC ?? 0) >= options.DiskTemperatureProblemC ? Severity.Alta : Severity.Media,
+            Severity = (hot.TemperatureC ?? 0) >= options.DiskTemperatureProblemC ? Severity.Alta : Severity.Media,
             Meaning = $"El disco alcanza {hot.TemperatureC} °C. Por encima de {options.DiskTemperatureWarningC:0.#} °C muchos SSD reducen su velocidad para protegerse.",
             ProbableCause = "Ventilacion insuficiente o carga de trabajo intensa y sostenida.",
             WhatToCheck = new[]

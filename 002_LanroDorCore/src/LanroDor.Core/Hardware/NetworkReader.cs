@@ -421,7 +421,7 @@ public static class NetworkReader
 
     /// <summary>Calcula bytes por segundo de cada adaptador a partir de dos lecturas.</summary>
     public static Dictionary<string, (double BytesInPerSec, double BytesOutPerSec)> SampleTraffic(
-        Dictionary<string, (long Bytes, long BytesOut, DateTime Time)> previous)
+        Dictionary<string, (long Received, long Sent, DateTime Time)> previous)
     {
         var result = new Dictionary<string, (double, double)>();
         var now = DateTime.UtcNow;
@@ -438,8 +438,8 @@ public static class NetworkReader
                     var seconds = (now - prev.Time).TotalSeconds;
                     if (seconds > 0.2)
                     {
-                        var inPerSec = Math.Max(0, stats.BytesReceived - prev.Bytes) / seconds;
-                        var outPerSec = Math.Max(0, stats.BytesSent - prev.BytesOut) / seconds;
+                        var inPerSec = Math.Max(0, stats.BytesReceived - prev.Received) / seconds;
+                        var outPerSec = Math.Max(0, stats.BytesSent - prev.Sent) / seconds;
                         result[nic.Id] = (inPerSec, outPerSec);
                     }
                 }

@@ -46,14 +46,13 @@ public sealed record Measurement
     /// </summary>
     public Measurement Observe(double value)
     {
-        var updated = this with
+        return this with
         {
             Value = value,
             Min = Min is null ? value : Math.Min(Min.Value, value),
             Max = Max is null ? value : Math.Max(Max.Value, value),
             Available = true,
         };
-        return updated;
     }
 
     public Measurement Reset() => this with { Min = null, Max = null, Average = null, Value = null };

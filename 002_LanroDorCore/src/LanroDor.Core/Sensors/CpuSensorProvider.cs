@@ -68,11 +68,11 @@ internal sealed class CpuSensorProvider(CpuUsageReader usage) : ISensorProvider
             yield break;
         }
 
-        var currentes = clock.Cores
+        var nucleosConFrecuencia = clock.Cores
             .Where(c => c.CurrentMhz is > 0)
             .ToList();
-        var media = currentes.Count > 0 ? currentes.Average(c => c.CurrentMhz!.Value) : (double?)null;
-        var pico = currentes.Count > 0 ? currentes.Max(c => c.CurrentMhz!.Value) : (double?)null;
+        var media = nucleosConFrecuencia.Count > 0 ? nucleosConFrecuencia.Average(c => c.CurrentMhz!.Value) : (double?)null;
+        var pico = nucleosConFrecuencia.Count > 0 ? nucleosConFrecuencia.Max(c => c.CurrentMhz!.Value) : (double?)null;
 
         yield return new SensorSample
         {

@@ -11,7 +11,7 @@ namespace LanroDor.Core.Sensors;
 /// </summary>
 internal sealed class NetworkSensorProvider : ISensorProvider
 {
-    private readonly Dictionary<string, (long Received, long Sent, DateTime At)> _previous =
+    private readonly Dictionary<string, (long Received, long Sent, DateTime Time)> _previous =
         new(StringComparer.OrdinalIgnoreCase);
 
     public string Name => "NetworkInterface.GetIPStatistics";
@@ -27,12 +27,12 @@ internal sealed class NetworkSensorProvider : ISensorProvider
             yield return new SensorSample
             {
                 Key = $"red.{id}.descarga", Group = "Red", Name = $"Descarga ({ShortId(id)})",
-                Value = Math.Round(rate.Item1 / 1024.0, 1), Unit = "KB/s", Available = true, Source = Name,
+                Value = Math.Round(rate.BytesInPerSec / 1024.0, 1), Unit = "KB/s", Available = true, Source = Name,
             };
             yield return new SensorSample
             {
                 Key = $"red.{id}.subida", Group = "Red", Name = $"Subida ({ShortId(id)})",
-                Value = Math.Round(rate.Item2 / 1024.0, 1), Unit = "KB/s", Available = true, Source = Name,
+                Value = Math.Round(rate.BytesOutPerSec / 1024.0, 1), Unit = "KB/s", Available = true, Source = Name,
             };
         }
     }

@@ -21,8 +21,8 @@ public static class Tables
             DataField.Of("Socket / encapsulado", cpu.Socket),
             DataField.Of("Nucleos fisicos", Fmt.Integer(cpu.PhysicalCores)),
             DataField.Of("Hilos logicos", Fmt.Integer(cpu.LogicalProcessors)),
-            DataField.Of("P-Cores", Cmp(cpu.PerformanceCores)),
-            DataField.Of("E-Cores", Cmp(cpu.EfficientCores)),
+            DataField.Of("P-Cores", TextOrNull(cpu.PerformanceCores)),
+            DataField.Of("E-Cores", TextOrNull(cpu.EfficientCores)),
             DataField.Of("Topologia", cpu.CoreTopologyNote),
             DataField.Of("Frecuencia nominal", Fmt.MegaHertz(cpu.BaseClockMhz)),
             DataField.Of("Frecuencia boost nominal", cpu.BoostClockMhz is null ? "No expuesta por Windows" : Fmt.MegaHertz(cpu.BoostClockMhz)),
@@ -49,7 +49,7 @@ public static class Tables
                     : string.Join(", ", cpu.InstructionSets)),
         ];
 
-    private static string? Cmp(int? value) => value is null ? null : value.Value.ToString();
+    private static string? TextOrNull(int? value) => value is null ? null : value.Value.ToString();
 
     /// <summary>Datos de la tarjeta de cache.</summary>
     public static List<DataField> Cache(CpuInfo cpu)
@@ -180,7 +180,7 @@ public static class Tables
             DataField.Of("Diagonal", display.DiagonalInches is null ? null : $"{display.DiagonalInches:0.#} pulgadas"),
             DataField.Of("Tamano fisico", display.PhysicalSizeMm),
             DataField.Of("Resolucion actual", $"{display.CurrentWidth} x {display.CurrentHeight}"),
-            DataField.Of("Resolucion nativa", $"{Fmt.Integer(display.NativeWidth)}" + " x " + Fmt.Integer(display.NativeHeight)),
+            DataField.Of("Resolucion nativa", Fmt.Integer(display.NativeWidth) + " x " + Fmt.Integer(display.NativeHeight)),
             DataField.Of("Frecuencia actual", Fmt.Integer(display.CurrentRefreshHz, " Hz")),
             DataField.Of("Frecuencia maxima soportada", Fmt.Integer(display.MaxRefreshHz, " Hz")),
             DataField.Of("Profundidad de color", Fmt.Integer(display.ColorDepthBits, " bits")),
