@@ -112,9 +112,9 @@ public static class BatteryReader
             runtimeMinutes = (int)Math.Round(secondsRemaining / 60.0);
         }
 
-        int? fullChargeMinutes = power?.EstimatedFullChargeSeconds is { } fullCharge2
-            && fullCharge2 > 0 && fullCharge2 < 86400
-            ? (int)Math.Round(fullCharge2 / 60.0) : null;
+        int? fullChargeMinutes = power?.EstimatedFullChargeSeconds is { } fullChargeSeconds
+            && fullChargeSeconds > 0 && fullChargeSeconds < 86400
+            ? (int)Math.Round(fullChargeSeconds / 60.0) : null;
 
         string? chemistry = DecodeChemistry(Cim.Long(staticData, "Chemistry"));
         string? manufacturer = CleanText(Cim.String(staticData, "ManufactureName"));

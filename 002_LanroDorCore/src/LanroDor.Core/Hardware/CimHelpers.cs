@@ -156,7 +156,7 @@ public static class Cim
         null => null,
         byte[] bytes => bytes,
         ushort[] us => ToBytes(Array.ConvertAll(us, u => (int)u)),
-        int[] ij => ToBytes(ij),
+        int[] ints => ToBytes(ints),
         Array arr => FromArray(arr),
         _ => null
     };

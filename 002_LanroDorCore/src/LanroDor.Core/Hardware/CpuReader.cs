@@ -123,8 +123,8 @@ public static class CpuReader
             L1InstructionCacheKb = cpuid?.Cache.L1InstructionKb,
             L2CacheKb = l2,
             L3CacheKb = l3,
-            L1Detail = cpuid?.Cache.L1DataKb is { } d && cpuid?.Cache.L1InstructionKb is { } w
-                ? $"{d:0} KB datos + {w:0} KB instrucciones (CPUID)"
+            L1Detail = cpuid?.Cache.L1DataKb is { } l1Data && cpuid?.Cache.L1InstructionKb is { } l1Instruction
+                ? $"{l1Data:0} KB datos + {l1Instruction:0} KB instrucciones (CPUID)"
                 : "Windows no expone el tamano de la cache L1 por WMI",
             ProcessNode = null,
             ProcessNodeSource = null,

@@ -2,7 +2,7 @@ using LanroDor.Core.Hardware.Native;
 
 namespace LanroDor.Core.Hardware;
 
-/// <summary>Gestiona el estado p├║blico "CpuUsageReader" para el m├│dulo de hardware o las pruebas.</summary>
+/// <summary>Gestiona el estado público "CpuUsageReader" para el módulo de hardware o las pruebas.</summary>
 public sealed class CpuUsageReader
 {
     private long _prevIdle;

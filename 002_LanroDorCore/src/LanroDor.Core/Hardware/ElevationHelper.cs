@@ -81,8 +81,8 @@ public static class ElevationHelper
 
             // No queda más remedio que preguntar al proceso actual, que es lo que el
             // SO sabe con certeza que está ejecutándose.
-            var proc = Process.GetCurrentProcess().MainModule?.FileName;
-            return !string.IsNullOrWhiteSpace(proc) && File.Exists(proc) ? proc : null;
+            var fromMainModule = Process.GetCurrentProcess().MainModule?.FileName;
+            return !string.IsNullOrWhiteSpace(fromMainModule) && File.Exists(fromMainModule) ? fromMainModule : null;
         }
         catch
         {

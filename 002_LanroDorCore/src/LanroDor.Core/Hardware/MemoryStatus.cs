@@ -2,27 +2,27 @@ using LanroDor.Core.Hardware.Native;
 
 namespace LanroDor.Core.Hardware;
 
-/// <summary>Representa los datos de negocio de "MemoryStatus" en el m├│dulo "Hardware".</summary>
+/// <summary>Representa los datos de negocio de "MemoryStatus" en el módulo "Hardware".</summary>
 public sealed record MemoryStatus
 {
-    /// <summary>Obtiene o inicializa el valor p├║blico de "TotalPhysicalBytes".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "TotalPhysicalBytes".</summary>
     public long TotalPhysicalBytes { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "AvailablePhysicalBytes".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "AvailablePhysicalBytes".</summary>
     public long AvailablePhysicalBytes { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "UsedPhysicalBytes".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "UsedPhysicalBytes".</summary>
     public long UsedPhysicalBytes { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "UsedPercent".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "UsedPercent".</summary>
     public double UsedPercent { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "TotalPageFileBytes".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "TotalPageFileBytes".</summary>
     public long TotalPageFileBytes { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "AvailablePageFileBytes".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "AvailablePageFileBytes".</summary>
     public long AvailablePageFileBytes { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "TotalVirtualBytes".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "TotalVirtualBytes".</summary>
     public long TotalVirtualBytes { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "AvailableVirtualBytes".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "AvailableVirtualBytes".</summary>
     public long AvailableVirtualBytes { get; init; }
 
-    /// <summary>Consulta la informaci├│n actual solicitada por Lanrodor.</summary>
+    /// <summary>Consulta la información actual solicitada por Lanrodor.</summary>
     public static MemoryStatus? Read()
     {
         var memory = Win32.MEMORYSTATUSEX.Create();

@@ -18,7 +18,7 @@ public static class MotherboardReader
 
         // Se da prioridad a los datos de placa/BIOS del registro de Windows y, si faltan, se usa WMI.
         string? manufacturer = RegistryFacts.BoardManufacturer ?? Cim.String(baseBoard, "Manufacturer");
-        string? product2 = RegistryFacts.BoardProduct ?? Cim.String(baseBoard, "Product");
+        string? boardProduct = RegistryFacts.BoardProduct ?? Cim.String(baseBoard, "Product");
         string? version = Cim.String(baseBoard, "Version");
         string? biosVendor = RegistryFacts.BiosVendor ?? Cim.String(bios, "Manufacturer");
         string? biosVersion = RegistryFacts.BiosVersion ?? Cim.String(bios, "SMBIOSBIOSVersion");
@@ -86,7 +86,7 @@ public static class MotherboardReader
         return new MotherboardInfo
         {
             Manufacturer = manufacturer ?? "No disponible",
-            Product = product2 ?? "No disponible",
+            Product = boardProduct ?? "No disponible",
             Version = version,
             SerialNumber = Cim.String(baseBoard, "SerialNumber"),
             Chipset = chipset.Name,
@@ -181,7 +181,6 @@ public static class MotherboardReader
             };
         }
 
-        bool ok;
         if (secureBoot.Enabled == false) { reasons.Add("Arranque seguro desactivado"); suggestions.Add("Activar el arranque seguro en la UEFI si no hay un motivo concreto para tenerlo desactivado"); }
         if (tpm.Enabled == false) { reasons.Add("TPM no habilitado"); suggestions.Add("Habilitar el TPM en la UEFI si se usan funciones de seguridad de Windows"); }
         if (biosDate is not null)
@@ -191,7 +190,7 @@ public static class MotherboardReader
             if (anios >= 4) suggestions.Add("Comprobar en la web del fabricante si hay una version de BIOS mas reciente");
         }
 
-        ok = !(secureBoot.Enabled == false || tpm.Enabled == false);
+        bool ok = !(secureBoot.Enabled == false || tpm.Enabled == false);
 
         return new HealthInfo
         {
@@ -212,6 +211,6 @@ public static class MotherboardReader
         if (DateTime.TryParseExact(raw.Trim(), formatos, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime exacta))
             return exacta;
         return DateTime.TryParse(raw, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime libre)
-            ? libre : (DateTime?)null;
+            ? libre : null;
     }
 }

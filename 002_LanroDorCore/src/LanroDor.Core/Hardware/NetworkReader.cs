@@ -114,7 +114,7 @@ public static class NetworkReader
             advanced.Add(DataField.Of("Servidor DHCP", props.DhcpServerAddresses.FirstOrDefault()?.ToString(), "NetworkInterface"));
         }
 
-        var radio = (kind == AdapterKind.Wifi && wifiMatch?.RadioType != null)
+        var maxSpeedText = (kind == AdapterKind.Wifi && wifiMatch?.RadioType != null)
             ? MaxWifiSpeedText(wifiMatch.RadioType) : null;
 
         long? bytesIn = null, bytesOut = null, packets = null, packetErrors = null;
@@ -134,7 +134,7 @@ public static class NetworkReader
         advanced.Add(DataField.Of("Paquetes (acumulado)", packets?.ToString("N0", CultureInfo.GetCultureInfo("es-ES")), "NetworkInterface"));
         advanced.Add(DataField.Of("Paquetes con error", packetErrors?.ToString(), "NetworkInterface"));
 
-        var adapter = new NetworkAdapterInfo
+        return new NetworkAdapterInfo
         {
             Id = nic.Id,
             Name = nic.Name,
@@ -147,7 +147,7 @@ public static class NetworkReader
             LinkSpeedText = speed is { } s ? Fmt.BytesPerSecond(s / 8.0, 1) : null,
             DriverVersion = null,
             DriverProvider = null,
-            MaximumSpeedText = radio,
+            MaximumSpeedText = maxSpeedText,
             IpAddresses = ipv4,
             Gateways = gateways,
             DnsServers = dns,
@@ -165,7 +165,6 @@ public static class NetworkReader
             Notes = BuildAdapterNotes(nic, kind == AdapterKind.Wifi, wifiMatch),
             Health = AnalyzeAdapter(nic, ipv4, gateways, dns, wifiMatch)
         };
-        return adapter;
     }
 
     private static IReadOnlyList<string> BuildAdapterNotes(NetworkInterface nic, bool isWifi, WifiDetails? wifi)

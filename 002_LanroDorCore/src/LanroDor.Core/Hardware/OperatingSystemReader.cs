@@ -24,7 +24,7 @@ public static class OperatingSystemReader
 
         DateTime? installDate = Cim.Date(os, "InstallDate");
         DateTime? lastBoot = Cim.Date(os, "LastBootUpTime");
-        TimeSpan? uptime = lastBoot.HasValue ? DateTime.Now - lastBoot.Value : (TimeSpan?)null;
+        TimeSpan? uptime = lastBoot.HasValue ? DateTime.Now - lastBoot.Value : null;
 
         var advanced = new List<DataField>
         {
@@ -46,7 +46,7 @@ public static class OperatingSystemReader
 
         string friendlyName = BuildFriendlyName(product, displayVersion, build);
 
-        var (level, reasons, positives) = Analyze(build, installDate, uptime);
+        var (level, reasons, suggestions) = Analyze(build, installDate, uptime);
 
         return new OperatingSystemInfo
         {
@@ -76,7 +76,7 @@ public static class OperatingSystemReader
                                 ? "Windows esta actualizado en la rama que corresponde a esta compilacion."
                                 : "Hay algo del sistema operativo que conviene revisar.",
                 Reasons     = reasons,
-                Suggestions = positives,
+                Suggestions = suggestions,
             }
         };
     }
@@ -92,7 +92,7 @@ public static class OperatingSystemReader
 
         var parts = new List<string> { name };
         if (!string.IsNullOrWhiteSpace(displayVersion))
-            parts.Add($"{displayVersion}");
+            parts.Add(displayVersion);
         if (!string.IsNullOrWhiteSpace(build))
             parts.Add($"compilacion {build}");
 

@@ -42,7 +42,7 @@ public static class PlatformFacts
         if (string.IsNullOrWhiteSpace(guid)) return null;
 
         string? friendly = RegistryReader.String("HKLM",
-            @"SYSTEM\CurrentControlSet\Control\Power\User\PowerSchemes\" + guid,
+            PowerSchemesKey + @"\" + guid,
             "FriendlyName");
         if (!string.IsNullOrWhiteSpace(friendly)) return friendly;
 

@@ -17,7 +17,7 @@ public sealed record ProcessorClockSnapshot
     /// <summary>Note explaining why frequencies are unavailable.</summary>
     public string? Note { get; init; }
 
-    /// <summary>Consulta la informaci├│n actual solicitada por Lanrodor.</summary>
+    /// <summary>Consulta la información actual solicitada por Lanrodor.</summary>
     public static ProcessorClockSnapshot Read()
     {
         var values = PowerNative.TryGetProcessorInformation();
@@ -35,7 +35,7 @@ public sealed record ProcessorClockSnapshot
         {
             cores.Add(new CpuCoreClockReading
             {
-                Number = checked((int)value.Number),
+                Number = (int)value.Number,
                 CurrentMhz = value.CurrentMhz == 0 ? null : value.CurrentMhz,
                 MaxMhz = value.MaxMhz == 0 ? null : value.MaxMhz,
                 LimitMhz = value.MhzLimit == 0 ? null : value.MhzLimit

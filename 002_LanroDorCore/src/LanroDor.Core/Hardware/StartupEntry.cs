@@ -2,7 +2,7 @@ using LanroDor.Core.Models;
 
 namespace LanroDor.Core.Hardware;
 
-/// <summary>Entrada de arranque automatico. Read-only (spec 4.13.6).</summary>
+/// <summary>Entrada de arranque automatico. Solo lectura.</summary>
 public sealed record StartupEntry
 {
     /// <summary>Display name.</summary>
@@ -44,6 +44,6 @@ public sealed record StartupEntry
     /// <summary>Justificacion legible del impacto; null si no se pudo determinar.</summary>
     public string? ImpactNote { get; init; }
 
-    /// <summary>Health estructurado (spec 4.12).</summary>
+    /// <summary>Valoracion de salud de la entrada.</summary>
     public HealthInfo Health { get; init; } = HealthInfo.Unknown("No hay informacion suficiente para valorarlo.");
 }

@@ -36,7 +36,7 @@ public static class StartupReader
             foreach (var (name, value) in RegistryReader.Values(hive, keyPath))
             {
                 if (string.IsNullOrWhiteSpace(value)) continue;
-                entries.Add(BuildEntry(name, value, location, userScope, hive_: hive, keyPath_: keyPath, enabled: true));
+                entries.Add(BuildEntry(name, value, location, userScope, hive: hive, keyPath: keyPath, enabled: true));
             }
         }
 
@@ -57,7 +57,7 @@ public static class StartupReader
                     string name = Path.GetFileName(file);
                     if (name.Equals("desktop.ini", StringComparison.OrdinalIgnoreCase)) continue;
                     entries.Add(BuildEntry(name, file, location, userScope,
-                                           hive_: null, keyPath_: null, enabled: true));
+                                           hive: null, keyPath: null, enabled: true));
                 }
             }
             catch
@@ -75,7 +75,7 @@ public static class StartupReader
     }
 
     private static StartupEntry BuildEntry(string name, string command, string location,
-                                           bool userScope, string? hive_, string? keyPath_, bool enabled)
+                                           bool userScope, string? hive, string? keyPath, bool enabled)
     {
         string? executablePath = ExtractExecutable(command);
         bool exists = executablePath is not null && File.Exists(executablePath);
@@ -130,7 +130,7 @@ public static class StartupReader
             Exists = exists,
             Enabled = enabled,
             IsUserScope = userScope,
-            RegistryKeyPath = hive_ is null ? null : hive_ + @"\" + keyPath_,
+            RegistryKeyPath = hive is null ? null : hive + @"\" + keyPath,
             Impact = impact,
             ImpactNote = impactNote,
             Health = health,

@@ -2,25 +2,25 @@ using LanroDor.Core.Hardware.Native;
 
 namespace LanroDor.Core.Hardware;
 
-/// <summary>Representa los datos de negocio de "SystemPowerStatus" en el m├│dulo "Hardware".</summary>
+/// <summary>Representa los datos de negocio de "SystemPowerStatus" en el módulo "Hardware".</summary>
 public sealed record SystemPowerStatus
 {
-    /// <summary>Obtiene o inicializa el valor p├║blico de "OnAcPower".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "OnAcPower".</summary>
     public bool OnAcPower { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "HasBattery".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "HasBattery".</summary>
     public bool HasBattery { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "IsCharging".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "IsCharging".</summary>
     public bool IsCharging { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "IsCritical".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "IsCritical".</summary>
     public bool IsCritical { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "BatteryPercent".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "BatteryPercent".</summary>
     public int? BatteryPercent { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "EstimatedSecondsRemaining".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "EstimatedSecondsRemaining".</summary>
     public int? EstimatedSecondsRemaining { get; init; }
-    /// <summary>Obtiene o inicializa el valor p├║blico de "EstimatedFullChargeSeconds".</summary>
+    /// <summary>Obtiene o inicializa el valor público de "EstimatedFullChargeSeconds".</summary>
     public int? EstimatedFullChargeSeconds { get; init; }
 
-    /// <summary>Consulta la informaci├│n actual solicitada por Lanrodor.</summary>
+    /// <summary>Consulta la información actual solicitada por Lanrodor.</summary>
     public static SystemPowerStatus? Read()
     {
         if (!Win32.GetSystemPowerStatus(out var status)) return null;
