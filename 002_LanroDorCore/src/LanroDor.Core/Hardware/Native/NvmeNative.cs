@@ -171,12 +171,12 @@ public static class NvmeNative
             Marshal.WriteInt32(buffer, 4, PropertyStandardQuery);  // QueryType
 
             // STORAGE_PROTOCOL_SPECIFIC_DATA en offset +8
-            int d = STORAGE_PROPERTY_QUERY.HeaderSize;                                                // datos empiezan en buffer[+8]
-            Marshal.WriteInt32(buffer, d + 0, ProtocolTypeNvme);          // ProtocolType = NVMe
+            int d = STORAGE_PROPERTY_QUERY.HeaderSize;  // datos empiezan en buffer[+8]
+            Marshal.WriteInt32(buffer, d + 0, ProtocolTypeNvme);  // ProtocolType = NVMe
             Marshal.WriteInt32(buffer, d + 4, dataType);   // DataType
             Marshal.WriteInt32(buffer, d + 8, requestValue);  // ProtocolDataRequestValue
             Marshal.WriteInt32(buffer, d + 12, requestSubValue); // ProtocolDataRequestSubValue
-            Marshal.WriteInt32(buffer, d + 16, spsd);           // ProtocolDataOffset
+            Marshal.WriteInt32(buffer, d + 16, spsd);  // ProtocolDataOffset
             Marshal.WriteInt32(buffer, d + 20, dataLength);   // ProtocolDataLength
 
             if (!DeviceIoControl(handle.Handle, IoctlStorageQueryProperty,
