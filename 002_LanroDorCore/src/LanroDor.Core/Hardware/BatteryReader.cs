@@ -76,11 +76,6 @@ public static class BatteryReader
 
         double? voltage = Cim.Long(status, "Voltage") is > 0
             ? Cim.Long(status, "Voltage")!.Value / 1000.0 : null;
-        if (voltage == null
-            && Cim.Int(battery, "DesignVoltage") is > 0 and var dv)
-        {
-            voltage = dv / 1000.0;
-        }
 
         bool? charging = Cim.Bool(status, "Charging") ?? power?.IsCharging;
         bool discharging = Cim.Bool(status, "Discharging") ?? false;

@@ -226,7 +226,7 @@ public static class DisplayReader
         List<string> keys = new();
 
         // Primera opcion: identificador del monitor con el sufijo de instancia de WmiMonitorID.
-        string? instanceSuffix = GetMonitorInstanceSuffix();
+        string? instanceSuffix = GetMonitorInstanceSuffix(monitorDeviceId);
         if (!string.IsNullOrWhiteSpace(monitorDeviceId) && instanceSuffix != null)
         {
             keys.Add($@"SYSTEM\CurrentControlSet\Enum\{monitorDeviceId}{instanceSuffix}");
@@ -250,15 +250,14 @@ public static class DisplayReader
     }
 
     /// <summary>
-    /// Obtiene el sufijo de instancia del primer monitor de WmiMonitorID
-    /// (por ejemplo "..._0" -> "_0").
+    /// Obtiene el sufijo de instancia de este monitor en WmiMonitorID, cuyo InstanceName
+    /// empieza por su identificador (por ejemplo "..._0" -> "_0").
     /// </summary>
-    private static string? GetMonitorInstanceSuffix()
+    private static string? GetMonitorInstanceSuffix(string? monitorDeviceId)
     {
-        System.Management.ManagementBaseObject? monitorId = Cim.First(
-            "root\\wmi",
-            "SELECT * FROM WmiMonitorID");
-        string? instanceName = monitorId == null ? null : Cim.String(monitorId, "InstanceName");
+        string? instanceName = Cim.Query("root\\wmi", "SELECT * FROM WmiMonitorID", out _)
+            .Select(monitorId => Cim.String(monitorId, "InstanceName"))
+            .FirstOrDefault(name => monitorDeviceId != null && name?.StartsWith(monitorDeviceId, StringComparison.OrdinalIgnoreCase) == true);
         if (string.IsNullOrWhiteSpace(instanceName))
         {
             return null;

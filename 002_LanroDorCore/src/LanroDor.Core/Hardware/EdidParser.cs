@@ -54,7 +54,7 @@ public static class EdidParser
         int productCode = edid[10] | (edid[11] << 8);
 
         // Serial Number (Int)
-        int serialNumberInt = edid[12] | (edid[13] << 8) | (edid[14] << 16) | (edid[15] << 24);
+        uint serialNumberInt = (uint)(edid[12] | (edid[13] << 8) | (edid[14] << 16) | (edid[15] << 24));
 
         // Week & Year
         int week = edid[16];

@@ -351,7 +351,7 @@ public static class NetworkReader
                     flush();
                     currentDescription = value;
                 }
-                else if (key == "ssid" || key == "nombre")
+                else if (key == "ssid")
                     ssid = value;
                 else if (key.Contains("banda") || key.Contains("band"))
                     band = value;

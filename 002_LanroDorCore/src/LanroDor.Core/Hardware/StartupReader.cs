@@ -162,7 +162,7 @@ public static class StartupReader
         if (exe > 0)
         {
             string candidate = c.Substring(0, exe + 4).Trim();
-            try { return Path.GetFullPath(candidate); } catch { return candidate; }
+            try { return FindOnSearchPath(candidate) ?? Path.GetFullPath(candidate); } catch { return candidate; }
         }
 
         // Una ruta completa que ya existe (p. ej. un archivo de la carpeta de inicio) se toma entera.
@@ -171,6 +171,14 @@ public static class StartupReader
         // Si no hay ".exe", se corta en el primer espacio y se queda lo anterior.
         int space = c.IndexOf(' ');
         string firstWord = space > 0 ? c.Substring(0, space) : c;
-        try { return Path.GetFullPath(firstWord); } catch { return null; }
+        try { return FindOnSearchPath(firstWord) ?? Path.GetFullPath(firstWord); } catch { return null; }
     }
+
+    /// <summary>Un nombre sin carpeta (p. ej. "ctfmon.exe") Windows lo busca en el PATH, no en la carpeta actual.</summary>
+    private static string? FindOnSearchPath(string fileName) =>
+        Path.GetFileName(fileName) != fileName ? null
+        : (Environment.GetEnvironmentVariable("PATH") ?? "")
+            .Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries)
+            .Select(folder => Path.Combine(folder, fileName))
+            .FirstOrDefault(File.Exists);
 }

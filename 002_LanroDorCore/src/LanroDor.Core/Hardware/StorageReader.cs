@@ -340,8 +340,9 @@ public static class StorageReader
             ("LITEON", "Lite-On"),
             ("ST", "Seagate"),
         };
+        // Las siglas cortas (WD, WDC, HFS, PNY, ST) solo cuentan al principio del modelo.
         foreach (var (prefix, brand) in families)
-            if (m.Contains(prefix, StringComparison.Ordinal)) return brand;
+            if (prefix.Length > 3 ? m.Contains(prefix, StringComparison.Ordinal) : m.StartsWith(prefix, StringComparison.Ordinal)) return brand;
         return null;
     }
 

@@ -77,9 +77,10 @@ public static class UsbReader
             .Where(id => id is not null)
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
 
+        // Los controladores de host cuelgan del bus PCI (PCI\VEN_...): se toman por su clase USB.
         var entities = Cim.Query(
             "SELECT Name, Manufacturer, PNPDeviceID, Status, Service, Description, DeviceID, PNPClass " +
-            "FROM Win32_PnPEntity WHERE PNPDeviceID LIKE 'USB%' OR PNPDeviceID LIKE 'USBSTOR%'");
+            "FROM Win32_PnPEntity WHERE PNPDeviceID LIKE 'USB%' OR PNPDeviceID LIKE 'USBSTOR%' OR PNPClass = 'USB'");
 
         foreach (var entity in entities)
         {

@@ -58,7 +58,7 @@ internal sealed class CpuSensorProvider(CpuUsageReader usage) : ISensorProvider
         {
             yield return new SensorSample
             {
-                Key = "cpu.frecuencia",
+                Key = "cpu.frecuencia.media",
                 Group = Group,
                 Name = "Frecuencia media",
                 Available = false,

@@ -459,7 +459,7 @@ public sealed class NvmlGpu
                 return (NvmlThrottleReasons)reasons;
             }
 
-            return NvmlThrottleReasons.None;
+            return NvmlThrottleReasons.Unknown;
         }
         catch
         {

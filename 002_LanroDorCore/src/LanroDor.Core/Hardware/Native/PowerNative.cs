@@ -17,6 +17,10 @@ internal static class PowerNative
         nint lpOutputBuffer,
         uint nOutputBufferSize);
 
+    /// <summary>Procesadores logicos del sistema, sin el limite de afinidad del proceso (0xFFFF: todos los grupos).</summary>
+    [DllImport("kernel32.dll")]
+    private static extern uint GetActiveProcessorCount(ushort groupNumber);
+
     internal enum PowerInformationLevel
     {
         ProcessorInformation = 11,
@@ -92,7 +96,7 @@ internal static class PowerNative
     {
         try
         {
-            var processors = Environment.ProcessorCount;
+            var processors = (int)GetActiveProcessorCount(0xFFFF);
             var size = Marshal.SizeOf<PROCESSOR_POWER_INFORMATION>();
             var total = size * processors;
             var ptr = Marshal.AllocHGlobal(total);
