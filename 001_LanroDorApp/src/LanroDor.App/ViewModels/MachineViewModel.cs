@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -43,7 +44,8 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
     public string OverallExplanation { get; private set; } = "Analizando el equipo...";
     private DateTime _lastDiskRefresh = DateTime.MinValue;
     private readonly object _snapshotLock = new();
-    private bool _refreshInProgress;
+    private int _refreshInProgress;
+    private Task? _staticLoad;
     private bool _disposed;
     private DateTime _staticLoadedAt;
     private SensorEngine? _sensorEngine;
@@ -158,7 +160,7 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
             ShowTabAt(0);
             SensorEngine.Start(TimeSpan.FromMilliseconds(_settings.Current.IntervaloSensoresMs));
             SensorEngine.SamplePublished += OnSensorSamples;
-            _ = Task.Run(() =>
+            _staticLoad = Task.Run(() =>
             {
                 try
                 {
@@ -242,11 +244,10 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
     /// <summary>Refresco dinámico: temperaturas, reloj de cores, uso de CPU y memoria.</summary>
     private void RefreshDynamic()
     {
-        if (_disposed || _refreshInProgress)
+        if (_disposed || Interlocked.Exchange(ref _refreshInProgress, 1) == 1)
         {
             return;
         }
-        _refreshInProgress = true;
         _ = Task.Run(() =>
         {
             try
@@ -263,7 +264,8 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
                 IReadOnlyList<StorageDeviceInfo> disks = RefreshDiskTemperatures(current.Disks);
                 GpuLiveMetrics? live = ReadNvidiaMetrics();
 
-                MachineSnapshot updated = current with
+                // Sobre la instantanea mas reciente: los muestreos del SensorEngine llegados mientras tanto se conservan.
+                MachineSnapshot updated = (_snapshot ?? current) with
                 {
                     CpuUsagePercent = cpuUsage,
                     MemoryUsedBytes = memory?.UsedPhysicalBytes,
@@ -283,7 +285,7 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
             }
             finally
             {
-                _refreshInProgress = false;
+                Volatile.Write(ref _refreshInProgress, 0);
             }
         });
     }
@@ -451,7 +453,11 @@ public sealed class MachineViewModel : ViewModelBase, IDisposable
     {
         if (_snapshot == null)
         {
-            LoadStatic();
+            // La deteccion inicial sigue en segundo plano: solo se relanza si ya termino sin resultado.
+            if (_staticLoad?.IsCompleted != false)
+            {
+                _staticLoad = Task.Run(LoadStatic);
+            }
             return;
         }
         RefreshDynamic();

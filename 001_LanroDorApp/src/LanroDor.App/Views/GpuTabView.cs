@@ -129,6 +129,6 @@ public sealed class GpuTabView : TabViewBase
     {
         if (row is null) return;
         row.Value = value;
-        if (status is not null) row.Status = status;
+        row.Status = status;
     }
 }

@@ -102,8 +102,8 @@ public sealed class DisplayTabView : TabViewBase
         for (var i = 0; i < displays.Count; i++)
         {
             var display = displays[i];
-            var name = (Fmt.Text(display.ManufacturerName) + " " + Fmt.Text(display.ModelName)).Trim();
-            if (string.IsNullOrWhiteSpace(name) || name == "No disponible") name = "Pantalla " + (i + 1);
+            var name = (Fmt.Text(display.ManufacturerName) + " " + Fmt.Text(display.ModelName)).Replace(Fmt.NotAvailable, "").Trim();
+            if (string.IsNullOrWhiteSpace(name)) name = "Pantalla " + (i + 1);
             AddSectionTitle($"Monitor #{i + 1} · {name}");
 
             var rows = Tables.Display(display);
